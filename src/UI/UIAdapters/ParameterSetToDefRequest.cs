@@ -1,0 +1,41 @@
+using System;
+using System.ComponentModel;
+using System.Collections;
+using System.Text;
+using System.Xml.XPath;
+using System.IO;
+using System.Net;
+using System.Resources;
+using System.Globalization;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Collections.Generic;
+using System.IO.Ports;
+using System.Windows.Forms;
+using Agilent.Cdf.Api.UI;
+using Agilent.Cdf.Api.UI.Scpi;
+using Agilent.Cdf.Api.UI.Scpi.IO;
+using Agilent.Cdf.Api.UI.UIAdapters;
+using Agilent.Cdf.Api.UI.Gui;
+
+namespace Agilent.Cdf.Api.UI.UIAdapters
+{
+	public class ParameterSetToDefRequest : ParameterSetRequest
+	{
+		private DataElement m_dataElement;
+		internal ParameterSetToDefRequest(DataElement dataElement, bool continueOnFail)
+			: base(continueOnFail)
+		{
+			this.m_dataElement = dataElement;
+		}
+
+		/// <summary>
+		/// Always proposes the factory default, whatever the element type.
+		/// </summary>
+		internal override void AddProposedValue(UITransaction t)
+		{
+			t.AddValue(m_dataElement, m_dataElement.FactoryDefaultValue);
+			m_setOk = true;
+		}
+	}
+}
