@@ -173,7 +173,7 @@ namespace Agilent.Cdf.Api
 		public const ScpiStatusNumber StorageFault = ScpiStatusNumber.StorageFault; // = -320,
 		public const ScpiStatusNumber InternalOperationOutOfMemory = ScpiStatusNumber.InternalOperationOutOfMemory; // = -321,
 		public const ScpiStatusNumber SelfTestFailed = ScpiStatusNumber.SelfTestFailed; // = -330,
-		public const ScpiStatusNumber CalibrationFailed = ScpiStatusNumber.CalibrationFailed; // = -331,
+		public const ScpiStatusNumber CalibrationFailed = ScpiStatusNumber.CalibrationFailed; // = -340,
 
 		// QUERY ERROR
 		public const ScpiStatusNumber ErrorQueueOverflow = ScpiStatusNumber.ErrorQueueOverflow; // = -350,
