@@ -149,8 +149,8 @@ namespace Agilent.Cdf.Api.ApplicationFramework
 			StartSocketServer(socketInputBufferSize, 5025);
 			// Passes the instrument name inst0 with logical unit 8, the GPIB name gpib0 with unit
 			// 7, bus address 19, and up to 20 connections.
-			StartLanServer("inst0", 8, "gpib0", 7, 19, gpibInputBufferSize, gpibOutputBufferSize, 20, true);
-			StartGpibServer(1, lanInputBufferSize, lanOutputBufferSize, 19);
+			StartLanServer("inst0", 8, "gpib0", 7, 19, lanInputBufferSize, lanOutputBufferSize, 20, true);
+			StartGpibServer(1, gpibInputBufferSize, gpibOutputBufferSize, 19);
 			// The USB descriptor advertises a USBTMC USB488 interface with SCPI, DT1, RL1 and SR1
 			// capabilities, and neither talk-only nor listen-only.
 			UsbDeviceInfo deviceInfo = new UsbDeviceInfo();
@@ -326,6 +326,7 @@ namespace Agilent.Cdf.Api.ApplicationFramework
 
 		private static void ReportStatus(string message)
 		{
+			Console.WriteLine(message);
 		}
 		
 		~ApplicationScpiEngine()
