@@ -17,5 +17,10 @@ test:
 		xvfb-run -a dotnet test tests/Agilent.Cdf.Api.Tests.csproj -nologo $(if $(FILTER),--filter "$(FILTER)")
 	rm -rf $(TEST_DIR)
 
+run: build
+	mkdir -p $(RUN_DIR) && cp -rn stubs/registry $(RUN_DIR)/
+	MONO_REGISTRY_PATH=$(RUN_DIR)/registry CDF_EVENT_LOG=$(RUN_DIR)/EventLog.txt \
+		xvfb-run -a mono src/bin/Debug/net48/Agilent.Cdf.Api.exe
+
 clean:
 	rm -rf src/bin src/obj tests/bin tests/obj stubs/*/bin stubs/*/obj stubs/native/build $(RUN_DIR)
