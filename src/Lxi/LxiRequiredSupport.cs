@@ -907,11 +907,10 @@ namespace Agilent.Cdf.Api.Lxi
             get
             {
                 // A new precision-time object is created on each read; the value is the clock
-                // reading as a decimal string.
+                // reading as the precision-time object gives it.
                 LxiPrecisionTime ptp = new LxiPrecisionTime(LxiDioMngr.Instance);
                 
-                uint currentElapsedSeconds = ptp.GetInstrumentPtpClockInElapsedSeconds();
-                return currentElapsedSeconds.ToString();
+                return ptp.GetInstrumentPtpClockInElapsedSeconds();
             }
 
         }
