@@ -1,5 +1,4 @@
 using System;
-using Agilent.Cdf.Api.Physics.ResultTicket;
 
 namespace Agilent.Cdf.Api.Physics.Client
 {

@@ -21,7 +21,7 @@ namespace Agilent.Cdf.Api.Physics.Server
         /// </summary>
         private static int s_ticket = 100000;
         /// <summary>
-        /// Guards taking a request off the queue and selecting its algorithm, so Abort, Suspend and
+        /// Guards selecting the algorithm of a request taken off the queue, so Abort, Suspend and
         /// Resume never interleave with that step.
         /// </summary>
         private static object m_queueLock = new object();
@@ -127,13 +127,13 @@ namespace Agilent.Cdf.Api.Physics.Server
                         m_suspendAutoReset.WaitOne();
                     }
                     
-                    RequestSet reqSet;
+                    // Receive waits outside m_queueLock, so Abort, Suspend and Resume are not
+                    // blocked while the queue is empty. It can return null, for example after
+                    // Pulse, and the loop then simply goes round again.
+                    RequestSet reqSet = m_requestQueue.Receive();
 
                     lock (m_queueLock)
                     {
-                        reqSet = m_requestQueue.Receive();
-                        // Receive can return null, for example after Pulse, and the loop then
-                        // simply goes round again.
                         if (reqSet != null)
                         {
                             executable = SetupActiveAlgorithm(reqSet.ActionRequest);
@@ -478,7 +478,10 @@ namespace Agilent.Cdf.Api.Physics.Server
                 SuspendProcessingQueue();
                 // The queue is flagged first so no new request starts, then the running algorithm
                 // is asked to pause.
-                m_activeAlgorithm.Suspend();
+                if (m_activeAlgorithm != null)
+                {
+                    m_activeAlgorithm.Suspend();
+                }
             }
         }
 
@@ -490,7 +493,10 @@ namespace Agilent.Cdf.Api.Physics.Server
             lock (m_queueLock)
             {
                 RestartQueueProcessing();
-                m_activeAlgorithm.Resume();
+                if (m_activeAlgorithm != null)
+                {
+                    m_activeAlgorithm.Resume();
+                }
             }
         }
 
@@ -802,6 +808,7 @@ namespace Agilent.Cdf.Api.Physics.Server
                                     }
                                 }
                                 break;
+                            case EventID.CapabilityReady:
                             case EventID.CapabilityChanged:
                                 if (m_capabilityChangedEvent != null)
                                 {
@@ -822,8 +829,6 @@ namespace Agilent.Cdf.Api.Physics.Server
                                 }
                                 break;
                             default:
-                                // An unknown event id ends the event thread, because only
-                                // ThreadAbortException is caught below.
                                 throw new InvalidOperationException("eventItem.Id has an invalid value");
                         }
                     }
