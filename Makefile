@@ -18,4 +18,4 @@ test:
 	rm -rf $(TEST_DIR)
 
 clean:
-	rm -rf src/bin src/obj tests/bin tests/obj stubs/*/bin stubs/*/obj stubs/native/build $(RUN_DIR)
+	rm -rf src/bin src/obj tests/bin tests/obj tests/*/bin tests/*/obj stubs/*/bin stubs/*/obj stubs/native/build $(RUN_DIR)

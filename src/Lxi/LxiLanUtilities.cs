@@ -416,7 +416,8 @@ namespace Agilent.Cdf.Api.Lxi
             }
 
             //The middleware may send more digits after the decimal than fit into milliseconds.
-            //Only the first 3 digits are kept.
+            //Only the first 3 digits are kept; fewer digits are a fraction too (".5" is 500 ms).
+            secondsMilliseconds[1] = secondsMilliseconds[1].PadRight(3, '0');
             if (secondsMilliseconds[1].Length > 3)
             {
                 secondsMilliseconds[1] = secondsMilliseconds[1].Substring(0, 3);
