@@ -8,10 +8,12 @@
  *   rpg COUNT        a knob turn, COUNT steps (negative: counterclockwise)
  *   unique LSB MSB   a unique key
  * Settings: CDF_FRONTPANEL_INPUT, the FIFO (default FrontPanelInput beside the program, made when
- * missing); CDF_FRONTPANEL_ATTACHED=0 attaches no panel, so OpenHidDevice finds none. */
+ * missing); CDF_FRONTPANEL_ATTACHED=0 attaches no panel, so OpenHidDevice finds none. The panel
+ * serves one session at a time: it can be opened again once the session is closed. */
 #include <errno.h>
 #include <fcntl.h>
 #include <poll.h>
+#include <pthread.h>
 #include <stdint.h>
 #include <sys/stat.h>
 #include <unistd.h>
@@ -36,6 +38,8 @@ typedef struct hid_session {
     size_t used;
 } hid_session;
 
+static pthread_mutex_t s_lock = PTHREAD_MUTEX_INITIALIZER;
+static hid_session *s_session;          /* the open session, if any */
 static uint8_t s_memory[MEMORY_SIZE];
 static uint8_t s_registers[2][65536];   /* write/read cycles, by IOSpace */
 static volatile int s_raw_input, s_lockout;
@@ -54,6 +58,7 @@ int32_t OpenHidDevice(int32_t vid, int32_t pid, int32_t iface, uint64_t *handle)
     char path[PATH_MAX];
     struct stat st;
     hid_session *s;
+    int busy;
 
     *handle = 0;
     if (!cdf_setting_int("CDF_FRONTPANEL_ATTACHED", 1) || vid != PANEL_VID || pid != PANEL_PID ||
@@ -72,6 +77,18 @@ int32_t OpenHidDevice(int32_t vid, int32_t pid, int32_t iface, uint64_t *handle)
         free(s);
         return 0;
     }
+    pthread_mutex_lock(&s_lock);
+    busy = s_session != NULL;
+    if (!busy)
+        s_session = s;
+    pthread_mutex_unlock(&s_lock);
+    if (busy) {
+        close(s->channel);
+        close(s->replies[0]);
+        close(s->replies[1]);
+        free(s);
+        return fail(EBUSY, __LINE__);
+    }
     *handle = (uint64_t)(uintptr_t)s;
     return 1;
 }
@@ -79,6 +96,10 @@ int32_t OpenHidDevice(int32_t vid, int32_t pid, int32_t iface, uint64_t *handle)
 /* Ends the session's reports: the reader sees the hang-up, returns 0 and closes the rest. */
 static void hang_up(hid_session *s)
 {
+    pthread_mutex_lock(&s_lock);
+    if (s_session == s)
+        s_session = NULL;
+    pthread_mutex_unlock(&s_lock);
     if (s->replies[1] >= 0) {
         close(s->replies[1]);
         s->replies[1] = -1;
