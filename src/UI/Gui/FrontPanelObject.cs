@@ -38,6 +38,7 @@ namespace Agilent.Cdf.Api.UI.Gui {
         }
 
         if (m_DataIOInterface != null) {
+          m_DataIOInterface.CloseSession();
           m_DataIOInterface.Dispose();
           m_DataIOInterface = null;
         }
@@ -292,7 +293,7 @@ namespace Agilent.Cdf.Api.UI.Gui {
         return;
       }
 
-      EventLogHelper.WriteEntry(message, EventLogEntryType.Information, 4);
+      EventLogHelper.WriteEntry(message, Api.EventLogEntryType.Information, 4);
     }
 
 

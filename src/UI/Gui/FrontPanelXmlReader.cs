@@ -445,7 +445,7 @@ namespace Agilent.Cdf.Api.UI.Gui
 							set = new ApplicationSet(name);
 						}
 					}
-					else if (appSetElement.Name == "applicationName")
+					else if (tagName == "applicationName")
 					{
 						if (set != null)
 						{
@@ -490,7 +490,7 @@ namespace Agilent.Cdf.Api.UI.Gui
 							set = new ApplicationSet(name);
 						}
 					}
-					else if (appSetElement.Name == "applicationName")
+					else if (tagName == "applicationName")
 					{
 						if (set != null)
 						{
@@ -535,7 +535,7 @@ namespace Agilent.Cdf.Api.UI.Gui
 							set = new ApplicationSet(name);
 						}
 					}
-					else if (appSetElement.Name == "applicationName")
+					else if (tagName == "applicationName")
 					{
 						if (set != null)
 						{
@@ -580,7 +580,7 @@ namespace Agilent.Cdf.Api.UI.Gui
 							set = new ApplicationSet(name);
 						}
 					}
-					else if (appSetElement.Name == "applicationName")
+					else if (tagName == "applicationName")
 					{
 						if (set != null)
 						{
