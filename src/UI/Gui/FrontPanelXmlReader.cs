@@ -986,8 +986,8 @@ namespace Agilent.Cdf.Api.UI.Gui
 			// perform as well as add our schema and then add a validation event handler so that we can listen for these problems.
 			XmlReaderSettings settings = new XmlReaderSettings();
 			settings.Schemas = schemas;
-			// Auto lets the reader validate against the supplied schema set.
-			settings.ValidationType = ValidationType.Auto;
+			// Schema validates against the supplied schema set; Auto validates nothing on an XmlReaderSettings.
+			settings.ValidationType = ValidationType.Schema;
 			settings.ValidationEventHandler +=new ValidationEventHandler(ValidationEventHandle);
 
 			// To verify that the document is valid we just loop through all the elements and not do anything in particular with
