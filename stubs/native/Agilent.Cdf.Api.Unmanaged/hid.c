@@ -7,6 +7,9 @@
  *   key ROW COL      a key of the row/column matrix (a raw key report while raw input is on)
  *   rpg COUNT        a knob turn, COUNT steps (negative: counterclockwise)
  *   unique LSB MSB   a unique key
+ * Each gives a 65-byte report: [1] the reason, [2] and [3] the two numbers. While keys are locked out
+ * (opcode 6: 1 all but local, 2 all), key and rpg lines give none, and unique keys (the local key)
+ * none under 2.
  * Settings: CDF_FRONTPANEL_INPUT, the FIFO (default FrontPanelInput beside the program, made when
  * missing); CDF_FRONTPANEL_ATTACHED=0 attaches no panel, so OpenHidDevice finds none. The panel
  * serves one session at a time: it can be opened again once the session is closed. */
