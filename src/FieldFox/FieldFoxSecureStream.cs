@@ -394,8 +394,9 @@ namespace FieldFox
             }
             if (this.fStream == null)
             {
-                // Reopened read-only; InitFieldFoxStream then writes to this stream for Crypto.
-                this.fStream = new System.IO.FileStream(m_path[(int)m_streamID], System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Read);
+                // Reopened read-write: InitFieldFoxStream writes the key block for Crypto, and
+                // ReadLength restores the file length.
+                this.fStream = new System.IO.FileStream(m_path[(int)m_streamID], System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.ReadWrite);
                 if (m_streamID == SecureStreamId.Crypto)
                     InitFieldFoxStream();
             }

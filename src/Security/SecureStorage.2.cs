@@ -7,6 +7,7 @@ using System.Xml.Serialization;
 using System.Security;
 using Microsoft.Win32;
 using Agilent.Cdf.Api.Portability;
+using Agilent.Cdf.Api.UI.Gui;
 using System.Reflection;
 
 namespace Agilent.Cdf.Api.Security
@@ -175,11 +176,14 @@ namespace Agilent.Cdf.Api.Security
                 ProcessLock.WaitOne();
                 ValidateSelfAndCaller(Assembly.GetCallingAssembly());
 
-                // Deserializes one object only. Any bytes after the first object are ignored.
+                // Deserializes the objects one after another, as RetrieveSerializedObject writes them.
                 using (MemoryStream ms = new MemoryStream(serializedObject))
                 {
-                    Object objRef = ClearDeSerializeObject(GetClearFormatter(), ms);
-                    AddToStreamListDictionary(objDict[(int)streamId], objRef);
+                    while (ms.Position < ms.Length)
+                    {
+                        Object objRef = ClearDeSerializeObject(GetClearFormatter(), ms);
+                        AddToStreamListDictionary(objDict[(int)streamId], objRef);
+                    }
                 }
             }
             finally
@@ -679,7 +683,10 @@ namespace Agilent.Cdf.Api.Security
 
                 MemoryStream ms = new MemoryStream();
                 Object formatter = GetClearFormatter();
-                ClearSerializeObject(formatter, ms, retval);
+                foreach (Object obj in retval)
+                {
+                    ClearSerializeObject(formatter, ms, obj);
+                }
 
                 return ms.ToArray();
             }

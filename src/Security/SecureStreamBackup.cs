@@ -29,9 +29,20 @@ namespace Agilent.Cdf.Api.Security
             }
 
             ISecureStream stream = TallalorCryptoStream.GetApplicableSecureStream(streamID, true /* open readonly */, false);
+            if (stream == null)
+            {
+                return null;
+            }
+            try
+            {
 	        byte[] byteStream = new byte[stream.Length];
             stream.Read(byteStream, 0, byteStream.Length);
 		    return new MemoryStream(byteStream);        
+            }
+            finally
+            {
+                stream.Close();
+            }
         }
 
         internal void WriteStreamContentsToBackup(byte[] memStreamData, SecureStreamId streamID)
@@ -39,11 +50,22 @@ namespace Agilent.Cdf.Api.Security
             if (streamID != SecureStreamId.IDCommon)
             {
                 ISecureStream stream = TallalorCryptoStream.GetApplicableSecureStream(streamID, false /* not readonly */, false);
-                // The stream counter is read before writing and restored after, so writing backup
-                // contents does not change it.
-                int streamCounter = TallalorCryptoStream.ReadStreamCounter(stream);
-                stream.Write(memStreamData, 0, memStreamData.Length);
-                TallalorCryptoStream.WriteStreamCounter(stream, streamCounter);
+                if (stream == null)
+                {
+                    throw new IOException("Could not find/load the backup Secure Storage stream of " + SecureStorage.StreamName(streamID) + ".");
+                }
+                // The stream counter is read before writing; WriteStreamCounter then stores one
+                // more than the larger of it and the other copy's counter.
+                try
+                {
+                    int streamCounter = TallalorCryptoStream.ReadStreamCounter(stream);
+                    stream.Write(memStreamData, 0, memStreamData.Length);
+                    TallalorCryptoStream.WriteStreamCounter(stream, streamCounter);
+                }
+                finally
+                {
+                    stream.Close();
+                }
             }
         }
     }

@@ -1015,6 +1015,8 @@ namespace Agilent.Cdf.Api.Security
                 ISecureStream otherFsEncrypt = SecureStreamFactory.CreateSecureStream((SecureStreamId)m_counters[myIndex].mirrorStreamIDCounter,
                     SecureStreamFactory.classSwitcher.None);
                 theirCounter = ReadStreamCounter(otherFsEncrypt);
+                if (otherFsEncrypt != null)
+                    otherFsEncrypt.Close();
             }
             int greaterCounter = Math.Max(theirCounter, savedValue);
             int newGreaterCounter = greaterCounter + 1;
