@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Reflection;
 using Agilent.Cdf.Api.Security;
-using OpenNETCF.Security.Cryptography;
 
 namespace FieldFox
 {
