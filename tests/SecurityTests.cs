@@ -50,10 +50,15 @@ namespace Agilent.Cdf.Api.Tests
                 Directory.Delete(m_flashDir, true);
         }
 
-        static void SetAgilentValue(string name, int value)
+        /// <summary>Sets a DWORD under HKLM\SOFTWARE\Agilent and returns the value it had.</summary>
+        static int SetAgilentValue(string name, int value)
         {
             using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Agilent", true))
+            {
+                int previous = (int)key.GetValue(name, 0);
                 key.SetValue(name, value, RegistryValueKind.DWord);
+                return previous;
+            }
         }
 
         /// <summary>Reads the stored bytes of one copy of a stream through the flash driver.</summary>
@@ -163,9 +168,9 @@ namespace Agilent.Cdf.Api.Tests
         [Fact]
         public void ModelAndSerialNumberComeFromTheCommonAreaOrTheEmulator()
         {
+            int wasEmulator = SetAgilentValue("IsEmulator", 0);
             try
             {
-                SetAgilentValue("IsEmulator", 0);
                 SecureStorage.ReadCommonArea();
                 Assert.Equal("0", SecureStorage.ModelNumber);
                 Assert.Equal("0", SecureStorage.SerialNumber);
@@ -191,7 +196,7 @@ namespace Agilent.Cdf.Api.Tests
             }
             finally
             {
-                SetAgilentValue("IsEmulator", 0);
+                SetAgilentValue("IsEmulator", wasEmulator);
                 SecureStorage.ReadCommonArea();
             }
         }
@@ -233,9 +238,9 @@ namespace Agilent.Cdf.Api.Tests
         public void TheFieldFoxBackendStoresInItsOwnFiles()
         {
             string cryptoFile = FieldFox.FieldFoxSecureStream.DeveloperMachinePathForStreamID(SecureStreamId.Crypto);
+            int wasFieldFox = SetAgilentValue("IsFieldFox", 1);
             try
             {
-                SetAgilentValue("IsFieldFox", 1);
                 SecureStorage.Add(new StoredLicence("Option 010", 5));
                 Assert.True(SecureStorage.Write() >= 0);
                 SecureStorage.Add(new StoredLicence("Cal", 2), SecureStreamId.InstrSpecific);
@@ -251,7 +256,7 @@ namespace Agilent.Cdf.Api.Tests
             }
             finally
             {
-                SetAgilentValue("IsFieldFox", 0);
+                SetAgilentValue("IsFieldFox", wasFieldFox);
                 string dir = Path.GetDirectoryName(cryptoFile);
                 if (Directory.Exists(dir))
                     Directory.Delete(dir, true);
