@@ -21,6 +21,7 @@ namespace Agilent.Cdf.Api.Tests
         readonly string m_previousNetworkFile = Environment.GetEnvironmentVariable("CDF_NETWORK_FILE");
         readonly object m_previousDescription = Value("Ident", "Desc");
         readonly object m_previousWebPageInformation = Value(@"SOFTWARE\Agilent", "WebPageInformation");
+        readonly object m_previousIsEmulator = Value(@"SOFTWARE\Agilent", "IsEmulator");
 
         public LxiTests()
         {
@@ -34,7 +35,7 @@ namespace Agilent.Cdf.Api.Tests
         {
             SetValue("Ident", "Desc", m_previousDescription);
             SetValue(@"SOFTWARE\Agilent", "WebPageInformation", m_previousWebPageInformation);
-            SetValue(@"SOFTWARE\Agilent", "IsEmulator", 0);
+            SetValue(@"SOFTWARE\Agilent", "IsEmulator", m_previousIsEmulator);
             Environment.SetEnvironmentVariable("CDF_FLASH_DIR", m_previousFlashDir);
             Environment.SetEnvironmentVariable("CDF_NETWORK_FILE", m_previousNetworkFile);
             Directory.Delete(m_dir, true);
@@ -129,9 +130,9 @@ namespace Agilent.Cdf.Api.Tests
             PowerManagement.ShutdownSystem(PowerManagement.ShutdownForceFlag.Force);
             PowerManagement.RebootSystem(PowerManagement.ShutdownForceFlag.Normal);
 
-            string[] power = EventLogLinesAfter(count).Where(l => l.Contains("SetSystemPowerState")).ToArray();
-            Assert.Contains("flags=0x00020000 (Off) options=0x00001000 force=1", power[0]);
-            Assert.Contains("flags=0x00800000 (Reset) options=0x00000000 force=0", power[1]);
+            string[] lines = EventLogLinesAfter(count);
+            Assert.Contains(lines, l => l.Contains("SetSystemPowerState state=(none) flags=0x00020000 (Off) options=0x00001000 force=1"));
+            Assert.Contains(lines, l => l.Contains("SetSystemPowerState state=(none) flags=0x00800000 (Reset) options=0x00000000 force=0"));
         }
 
         [Fact]
