@@ -23,4 +23,4 @@ run: build
 		xvfb-run -a mono src/bin/Debug/net48/Agilent.Cdf.Api.exe
 
 clean:
-	rm -rf src/bin src/obj tests/bin tests/obj stubs/*/bin stubs/*/obj stubs/native/build $(RUN_DIR)
+	rm -rf src/bin src/obj tests/bin tests/obj tests/*/bin tests/*/obj stubs/*/bin stubs/*/obj stubs/native/build $(RUN_DIR)
