@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -23,6 +24,9 @@ namespace Agilent.Cdf.Api.Tests
             public readonly Dictionary<string, int> Ports = new Dictionary<string, int>();
             public readonly ApplicationScpiEngine Engine;
             public ScpiEngineStatus Status;
+            /// <summary>What the program printed.</summary>
+            public readonly StringWriter Output = new StringWriter();
+            readonly TextWriter m_console = Console.Out;
             readonly Form m_window = new Form();
             readonly Thread m_thread;
             Exception m_error;
@@ -38,6 +42,7 @@ namespace Agilent.Cdf.Api.Tests
                 {
                     beforeStart(Ports);
                 }
+                Console.SetOut(TextWriter.Synchronized(Output));
                 ManualResetEvent shown = new ManualResetEvent(false);
                 m_window.Shown += delegate { shown.Set(); };
                 m_thread = new Thread(delegate ()
@@ -62,6 +67,7 @@ namespace Agilent.Cdf.Api.Tests
             {
                 m_window.Invoke(new MethodInvoker(m_window.Close));
                 Assert.True(m_thread.Join(30000), "the program did not end");
+                Console.SetOut(m_console);
                 Assert.Null(m_error);
             }
         }
@@ -181,9 +187,13 @@ namespace Agilent.Cdf.Api.Tests
         }
 
         [Fact]
-        public void ClosingTheWindowStopsEveryServerAndFreesThePorts()
+        public void TheProgramPrintsItsServersAndClosingItsWindowStopsThemAndFreesThePorts()
         {
             RunningProgram program = new RunningProgram();
+            string host = Dns.GetHostName();
+            Assert.Equal("Telnet SCPI connection available at " + host + ":5024\nSocket SCPI connection available at " + host
+                + ":5025\nVXI-11/SICL-LAN SCPI connection available at inst0\nGPIB SCPI connection available at GPIB address 19\n"
+                + "USB SCPI connection available\nSCPI I/O Servers running, ready to parse...\n", program.Output.ToString().Replace("\r", ""));
             TcpClient client = Connect(program["CDF_SOCKET_PORT"]);
             Assert.Contains("No error", Query(client, "SYST:ERR?"));
             program.Dispose();
