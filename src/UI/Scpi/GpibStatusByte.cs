@@ -294,17 +294,14 @@ namespace Agilent.Cdf.Api.UI.Scpi
                 m_readerWriterLock.AcquireWriterLock(Timeout.Infinite);
                 try
                 {
+                    // The service request enable register is left alone, as IEEE 488.2 asks.
                     if (m_gpibStream != null)
                     {
-                        // Clearing through the driver clears all eight status bits and then zeros
-                        // the enable register, matching the local branch.
                         m_gpibStream.StatusByteClearBits((byte)(0xFF));
-                        m_gpibStream.ServiceRequestEnableSet(0x00);
                     }
                     else
                     {
                         m_gpibStatus = 0;
-                        m_serviceRequestEnable = 0;
                     }
 
                 }

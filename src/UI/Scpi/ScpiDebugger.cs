@@ -129,6 +129,8 @@ namespace Agilent.Cdf.Api.UI.Scpi
 			public override void ProgramMessageUnitParsed()
 			{
 				base.ProgramMessageUnitParsed();
+				// Bytes the reader holds but has not parsed belong to the next unit.
+				m_debugger.ProgramMessageUnitParsed(Reader == null ? 0 : Reader.NumCachedBytes);
 			}
 
 

@@ -752,7 +752,7 @@ namespace Agilent.Cdf.Api.UI.Scpi
                 ScpiNode currentNodeBefore = newNode;
                 while (currentNodeBefore != null && currentNodeBefore.m_default)
                 {
-                    foreach (ScpiNode child in newNode.Children)
+                    foreach (ScpiNode child in currentNodeBefore.Children)
                     {
                         child.AddNodeToHash(hash);
                     }

@@ -746,6 +746,12 @@ namespace Agilent.Cdf.Api.UI.Scpi
 
             ScpiReader reader = new ScpiReader(stream);
             ScpiWriter writer = new ScpiWriter(stream);
+            // A debugger places its error markers by what this reader holds unparsed.
+            ScpiDebugger.ScpiDebuggerStream debuggerStream = stream as ScpiDebugger.ScpiDebuggerStream;
+            if (debuggerStream != null)
+            {
+                debuggerStream.Reader = reader;
+            }
 
             ScpiNode contextNode = m_tree.Root;
             StringBuilder contextPath = new StringBuilder();

@@ -314,7 +314,11 @@ namespace Agilent.Cdf.Api.UI.Scpi
             /// due to an event such as <see cref="ScpiStatusSystem.QueryInterrupted"/> or
             /// <see cref="ScpiStatusSystem.QueryUnterminated"/>.
             /// </summary>
-	        ParsingTerminated = 16
+	        ParsingTerminated = 16,
+            /// <summary>
+            /// A forced abort of the stream's parsing; ResetEos never clears it.
+            /// </summary>
+            Target = 32
         }
 
         /// <summary>

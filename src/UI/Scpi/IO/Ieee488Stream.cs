@@ -314,7 +314,7 @@ namespace Agilent.Cdf.Api.UI.Scpi.IO
                         case (short)LdsIoAdapter.SpecialChars.NewlineEnd:
                             // The newline is kept in the data so the parser sees the terminator,
                             // and then it ends the message like End does.
-                            buffer[offset + subtotal] = (byte)LdsIoAdapter.SpecialChars.NewlineEnd;
+                            buffer[offset + subtotal] = (byte)'\n';
                             subtotal++;
                             goto case (short)LdsIoAdapter.SpecialChars.End;
                         
@@ -445,7 +445,7 @@ namespace Agilent.Cdf.Api.UI.Scpi.IO
 
             // A single newline written with sendEnd becomes the SentEnd marker in place of data
             // bytes, so it does not count as the first reply of a query.
-            if (count == 1 && buffer[offset] == (int)LdsIoAdapter.SpecialChars.NewlineEnd && sendEnd)
+            if (count == 1 && buffer[offset] == (byte)'\n' && sendEnd)
             {
                 m_adapter.PutChar((short) LdsIoAdapter.SpecialChars.SentEnd);
             } 

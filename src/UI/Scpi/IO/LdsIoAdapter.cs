@@ -206,6 +206,11 @@ namespace Agilent.Cdf.Api.UI.Scpi.IO
 			/// This is only set for read ranges.  If there are no bytes at the device, this indicates an End instead.
 			/// </remarks>
 			EndOfFile = 262,
+
+			/// <summary>
+			/// Written after a response: the newline that ends it, sent with END.
+			/// </summary>
+			SentEnd = 263,
 		}
 
 		/// <summary>
