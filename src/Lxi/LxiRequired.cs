@@ -25,6 +25,15 @@ namespace Agilent.Cdf.Api.Lxi
         private static bool m_passwordCheck;
 
         /// <summary>
+        /// Gets or sets whether the LAN configuration asks for the password.
+        /// </summary>
+        internal static bool PasswordCheck
+        {
+            get { return m_passwordCheck; }
+            set { m_passwordCheck = value; }
+        }
+
+        /// <summary>
         /// LxiRequired Constructor
         /// </summary>
         /// <param name="lxiDioMngr"></param>

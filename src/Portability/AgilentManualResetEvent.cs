@@ -14,7 +14,8 @@ namespace Agilent.Cdf.Api.Portability
         {
             // The first argument requests manual reset.
             this.m_win32Event = NativeMethods.CreateEvent(true, initialState, null);
-            this.Handle = this.m_win32Event;
+            // Close frees the native event; the wait handle only refers to it.
+            this.SafeWaitHandle = new Microsoft.Win32.SafeHandles.SafeWaitHandle(this.m_win32Event, false);
         }
 
         public bool Reset()

@@ -1,7 +1,6 @@
 using System;
 
 using Agilent.Cdf.Api.UI.Scpi;
-using Agilent.Cdf.Api.Instruments;
 
 namespace Agilent.Cdf.Api.UI.Scpi
 {

@@ -43,7 +43,7 @@ namespace Agilent.Cdf.Api.UI.Scpi.Commands
         {
             if (password.Length == 0)
             {
-                LxiRequiredSupport.PasswordCheck = false;
+                LxiRequired.PasswordCheck = false;
             }
             else if (confirmation.Length == 0)
             {
@@ -51,7 +51,7 @@ namespace Agilent.Cdf.Api.UI.Scpi.Commands
                 {
                     throw new InstrumentException(ScpiStatusNumber.IllegalParameterValue);
                 }
-                LxiRequiredSupport.PasswordCheck = false;
+                LxiRequired.PasswordCheck = false;
             }
             else
             {
@@ -60,7 +60,7 @@ namespace Agilent.Cdf.Api.UI.Scpi.Commands
                     throw new InstrumentException(ScpiStatusNumber.IllegalParameterValue);
                 }
                 LxiRequiredSupport.Password = password;
-                LxiRequiredSupport.PasswordCheck = true;
+                LxiRequired.PasswordCheck = true;
             }
             LxiRequiredSupport.SaveLxiSettings();
         }
