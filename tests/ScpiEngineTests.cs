@@ -189,6 +189,16 @@ namespace Agilent.Cdf.Api.Tests
         }
 
         [Fact]
+        public void AHeaderReachableThroughNestedDefaultNodesIsAmbiguous()
+        {
+            ScpiNode parent = m_tree.AddNodeToRoot(new ScpiNode("PARent"));
+            parent.AddChild(new ScpiNode("LEVel", new DecimalNumericParameter(new IntDataElement(0))));
+            ScpiNode first = new ScpiNode("[FIRSt]");
+            first.AddChild(new ScpiNode("[SECond]")).AddChild(new ScpiNode("LEVel", new DecimalNumericParameter(new IntDataElement(0))));
+            Assert.Throws<ArgumentException>(() => parent.AddChild(first));
+        }
+
+        [Fact]
         public void DebuggerLogsEachTransactionWithItsErrorMarked()
         {
             GuiErrorQueue queue = new GuiErrorQueue();
