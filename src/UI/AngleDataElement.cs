@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using Agilent.Cdf.Api.UnitConversions;
-using Agilent.Cdf.Api.ComponentModel;
 
 namespace Agilent.Cdf.Api.UI
 {

@@ -5,6 +5,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.ComponentModel;
 using System.Resources;
 using System.Runtime.CompilerServices;
+using System.Threading;
 
 namespace Agilent.Cdf.Api.UI
 {

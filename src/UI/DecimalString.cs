@@ -210,7 +210,7 @@ namespace Agilent.Cdf.Api.UI
         /// FormatException.
         /// </summary>
         private DecimalString(string s, NumberStyles styles, IFormatProvider formatProvider)
-            : this(new CdfReader(new System.IO.MemoryStream(Encoding.Unicode.GetBytes(s)), Encoding.Unicode), styles, formatProvider, true)
+            : this(new CdfReader(new System.IO.MemoryStream(Encoding.Unicode.GetBytes(s)), Encoding.Unicode), styles, formatProvider, true, false)
         {
         }
 

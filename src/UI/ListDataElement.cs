@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using Agilent.Cdf.Api.ApplicationFramework;
-using Agilent.Cdf.Api.UI.Persistence;
 using Agilent.Cdf.Api.UI.UIAdapters;
 
 namespace Agilent.Cdf.Api.UI

@@ -374,9 +374,8 @@ namespace Agilent.Cdf.Api.UI
             m_mutex.WaitOne();
             try
             {
-                // Removal uses the id object itself while add and lookup use BaseSessionId, so the
-                // key passed here must match the stored key for the entry to go.
-                m_sessionSpecificData.Remove(sessionId);
+                // Keyed by the base session id, as in AddSessionId and LookupSessionSpecificObject.
+                m_sessionSpecificData.Remove(sessionId.BaseSessionId);
             }
             finally
             {

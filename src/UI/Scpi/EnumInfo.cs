@@ -10,15 +10,6 @@ namespace Agilent.Cdf.Api.UI.Scpi
     using Agilent.Cdf.Api.UI.UIAdapters;
 
     /// <summary>
-    /// The values index m_nameToMember, so Scpi must stay 0 and Gui 1.
-    /// </summary>
-    enum EnumFormat
-    {
-        Scpi,
-        Gui
-    }
-
-    /// <summary>
     /// Provides a consolidated description of an enum type.
     /// </summary>
     class EnumInfo : ICollection

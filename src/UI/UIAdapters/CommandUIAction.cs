@@ -1,6 +1,4 @@
 using System;
-using Agilent.Cdf.Api.UI.Adapters;
-using Agilent.Cdf.Api.UI.Internal;
 namespace Agilent.Cdf.Api.UI.UIAdapters
 {
     /// <summary>

@@ -5,6 +5,7 @@ using System.Globalization;
 using System.IO;
 using System.Text;
 using Agilent.Cdf.Api.Portability;
+using Agilent.Cdf.Api.UI.Scpi;
 
 namespace Agilent.Cdf.Api.UI.UIAdapters
 {

@@ -10,6 +10,17 @@ namespace Agilent.Cdf.Api.UI.UIAdapters
     /// </summary>
     abstract class SimpleUIAdapter : UIAdapter
     {
+        /// <summary>SCPI long form, upper case.</summary>
+        internal const string LongFormat = "L";
+        /// <summary>SCPI short form, upper case.</summary>
+        internal const string ShortFormat = "S";
+        /// <summary>Short name on the screen.</summary>
+        internal const string GuiShortFormat = "GS";
+        /// <summary>Long name on the screen, in place of a short one.</summary>
+        internal const string GuiLShortFormat = "GLS";
+        /// <summary>Long name on the screen.</summary>
+        internal const string GuiLongFormat = "G";
+
         /// <summary>
         /// Set once in the constructor and never null afterwards; every formatting path falls back
         /// to it when a caller passes no provider.

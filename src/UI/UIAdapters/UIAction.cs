@@ -770,7 +770,7 @@ namespace Agilent.Cdf.Api.UI.UIAdapters
                     {
                         // In a GUI session the error is only published. executed stays false, but
                         // responses are still built below. Other session types rethrow.
-                        if (transaction.SessionId.SessionType == SessionType.GUI)
+                        if (transaction.SessionId.SessionType == SessionType.Gui)
                         {
                             transaction.SessionId.Publish(error);
                         }
