@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using Agilent.Cdf.Api.ApplicationFramework;
 using Agilent.Cdf.Api.UI.UIAdapters;
 
 namespace Agilent.Cdf.Api.UI
