@@ -28,6 +28,11 @@ namespace Agilent.Cdf.Api.Tests
             TestSession(SessionType type, RecordingStatusSystem status) : base("test", type, status) { Status = status; }
         }
 
+        class DecoratedSession : SessionId.Decorator
+        {
+            public DecoratedSession(SessionId decorated) : base(decorated) { }
+        }
+
         enum Source
         {
             [ScpiName("IMMediate")] Immediate,
@@ -208,6 +213,17 @@ namespace Agilent.Cdf.Api.Tests
             Assert.Equal(7, count.Value);
             InstrumentException refused = Assert.ThrowsAny<InstrumentException>(() => count.SetValue(300, SessionId.DiscardSessionId));
             Assert.Equal(ScpiStatusNumber.DataOutOfRange, refused.StatusQueueItem.StatusNumber);
+        }
+
+        [Fact]
+        public void StatusDataIsRemovedUnderTheBaseSessionItWasAddedUnder()
+        {
+            TestSession session = new TestSession(SessionType.Scpi);
+            StatusDataStructure data = new StatusDataStructure();
+            data.AddSessionId(new DecoratedSession(session));
+            Assert.NotNull(data.LookupSessionSpecificObject(session));
+            data.RemoveSessionId(new DecoratedSession(session));
+            data.AddSessionId(session);
         }
 
         [Fact]
