@@ -119,6 +119,9 @@ namespace Agilent.Cdf.Api.Tests
             Assert.Equal(ScpiStatusNumber.IllegalParameterValue, bad.StatusQueueItem.StatusNumber);
             bad = Assert.ThrowsAny<InstrumentException>(() => Read(source, "ABCDEFGHIJKLM"));
             Assert.Equal(ScpiStatusNumber.CharacterDataTooLong, bad.StatusQueueItem.StatusNumber);
+            EnumUIAdapter screen = new EnumUIAdapter(new EnumDataElement(Source.Immediate), "G", CultureInfo.GetCultureInfo("en-US"));
+            Assert.Equal(Source.Trigger, Read(screen, "Trig"));
+            Assert.Equal("Immediate", Write(screen, Source.Immediate));
 
             BooleanDataElement state = new BooleanDataElement(false);
             EnumUIAdapter onOff = new EnumUIAdapter(state, "S", CultureInfo.InvariantCulture);
