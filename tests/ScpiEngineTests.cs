@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Text;
 using Agilent.Cdf.Api.Lxi;
 using Agilent.Cdf.Api.Security;
 using Agilent.Cdf.Api.UI;
@@ -186,6 +187,31 @@ namespace Agilent.Cdf.Api.Tests
             Assert.Contains("force=1", lines[lines.Length - 2]);
             Assert.Contains("(Reset)", lines[lines.Length - 1]);
             Assert.Contains("force=0", lines[lines.Length - 1]);
+        }
+
+        [Fact]
+        public void AStartedConnectionIsServedOnItsOwnThreadUntilItsInputEnds()
+        {
+            int created = 0, closing = 0;
+            EventHandler<StreamLifetimeEventArgs> onCreated = (sender, e) => { if (sender == m_server) created++; };
+            EventHandler<StreamLifetimeEventArgs> onClosing = (sender, e) => { if (sender == m_server) closing++; };
+            ScpiServer.StreamCreated += onCreated;
+            ScpiServer.StreamClosing += onClosing;
+            MemoryStream output = new MemoryStream();
+            try
+            {
+                m_server.StartConnection(new MemoryStream(Encoding.ASCII.GetBytes("*ESE 8;*ESE?\nFOO\nSYST:ERR?\n")), output);
+                m_server.Dispose();
+            }
+            finally
+            {
+                ScpiServer.StreamCreated -= onCreated;
+                ScpiServer.StreamClosing -= onClosing;
+            }
+            Assert.True(m_server.Disposed);
+            Assert.StartsWith("8\n-113,\"Undefined header;", Encoding.ASCII.GetString(output.ToArray()));
+            Assert.Equal(1, created);
+            Assert.Equal(1, closing);
         }
 
         [Fact]

@@ -161,7 +161,6 @@ namespace Agilent.Cdf.Api.UI.Scpi.IO
 			set { m_eomParsePosition = value; }
 		}
 
-		[Obsolete("This may become internal as it appears nobody is using it.  If you are using it please contact CDF support. June 3rd, 2007")]
 		public override int MaximumProgramMessageUnitSize
 		{
 			get { return m_maximumProgramMessageUnitSize; }
