@@ -182,7 +182,7 @@ namespace Agilent.Cdf.Api.UI.Gui
 		}
 		#endregion
 		#region Property Descriptor members
-		public string Category { get { return m_category; } }
+		public override string Category { get { return m_category; } }
 		public DataElement DataElement { get { return m_dataElement; } }
 		public CommandUIAction CommandUIAction { get { return m_commandUIAction; } }
 		public QueryUIAction QueryUIAction { get { return m_queryUIAction; } }
@@ -197,7 +197,7 @@ namespace Agilent.Cdf.Api.UI.Gui
 		/// </summary>
 		public override Type ComponentType { get { return null; } }
 		public override Type PropertyType { get { return m_type; } }
-		public string Description { get { return m_description; } }
+		public override string Description { get { return m_description; } }
 		#endregion
 	}
 }

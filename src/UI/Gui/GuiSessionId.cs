@@ -6,8 +6,6 @@ using Agilent.Cdf.Api.UI.Gui;
 
 
 
-// only the portability layer should be calling System.Environment.
-using Environment=Agilent.Cdf.Api.Portability.Environment;
 
 
 namespace Agilent.Cdf.Api.UI.Gui

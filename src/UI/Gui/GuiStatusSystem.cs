@@ -14,7 +14,6 @@ using System.IO.Ports;
 using System.Windows.Forms;
 using Agilent.Cdf.Api.UI;
 using Agilent.Cdf.Api.UI.Scpi;
-using Agilent.Cdf.Api.UI.Scpi.IO;
 using Agilent.Cdf.Api.UI.UIAdapters;
 using Agilent.Cdf.Api.UI.Gui;
 
