@@ -28,6 +28,11 @@ namespace Agilent.Cdf.Api.Tests
             TestSession(SessionType type, RecordingStatusSystem status) : base("test", type, status) { Status = status; }
         }
 
+        class DecoratedSession : SessionId.Decorator
+        {
+            public DecoratedSession(SessionId decorated) : base(decorated) { }
+        }
+
         enum Source
         {
             [ScpiName("IMMediate")] Immediate,
@@ -114,6 +119,9 @@ namespace Agilent.Cdf.Api.Tests
             Assert.Equal(ScpiStatusNumber.IllegalParameterValue, bad.StatusQueueItem.StatusNumber);
             bad = Assert.ThrowsAny<InstrumentException>(() => Read(source, "ABCDEFGHIJKLM"));
             Assert.Equal(ScpiStatusNumber.CharacterDataTooLong, bad.StatusQueueItem.StatusNumber);
+            EnumUIAdapter screen = new EnumUIAdapter(new EnumDataElement(Source.Immediate), "G", CultureInfo.GetCultureInfo("en-US"));
+            Assert.Equal(Source.Trigger, Read(screen, "Trig"));
+            Assert.Equal("Immediate", Write(screen, Source.Immediate));
 
             BooleanDataElement state = new BooleanDataElement(false);
             EnumUIAdapter onOff = new EnumUIAdapter(state, "S", CultureInfo.InvariantCulture);
@@ -208,6 +216,17 @@ namespace Agilent.Cdf.Api.Tests
             Assert.Equal(7, count.Value);
             InstrumentException refused = Assert.ThrowsAny<InstrumentException>(() => count.SetValue(300, SessionId.DiscardSessionId));
             Assert.Equal(ScpiStatusNumber.DataOutOfRange, refused.StatusQueueItem.StatusNumber);
+        }
+
+        [Fact]
+        public void StatusDataIsRemovedUnderTheBaseSessionItWasAddedUnder()
+        {
+            TestSession session = new TestSession(SessionType.Scpi);
+            StatusDataStructure data = new StatusDataStructure();
+            data.AddSessionId(new DecoratedSession(session));
+            Assert.NotNull(data.LookupSessionSpecificObject(session));
+            data.RemoveSessionId(new DecoratedSession(session));
+            data.AddSessionId(session);
         }
 
         [Fact]
