@@ -65,7 +65,7 @@ namespace Agilent.Cdf.Api.ApplicationFramework
                     return;
                 }
 
-                if (e.QueueChangedType == QueueChangedType.Enqueued)
+                if (e.QueueChangedType == QueueChangedType.ItemAdded)
                 {
                     if (m_statusBar != null)
                         m_statusBar.Text = e.QueueItem.ToString();
