@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -56,6 +57,12 @@ namespace Agilent.Cdf.Api.Tests
                 Assert.Null(m_error);
                 Engine = InstrumentApplication.ApplicationScpiEngine;
                 Engine.StatusChanged += delegate (object sender, ScpiEngineStatusChangedEventArgs e) { Status = e.Status; };
+            }
+
+            /// <summary>The text of the main window's status bar.</summary>
+            public string StatusBarText
+            {
+                get { return (string)m_window.Invoke(new Func<string>(() => m_window.Controls.OfType<StatusBar>().Single().Text)); }
             }
 
             public int this[string setting]
@@ -187,13 +194,15 @@ namespace Agilent.Cdf.Api.Tests
         }
 
         [Fact]
-        public void TheProgramPrintsItsServersAndClosingItsWindowStopsThemAndFreesThePorts()
+        public void TheProgramPrintsItsServersShowsTheGuiStatusAndClosingItsWindowStopsThemAndFreesThePorts()
         {
             RunningProgram program = new RunningProgram();
             string host = Dns.GetHostName();
             Assert.Equal("Telnet SCPI connection available at " + host + ":5024\nSocket SCPI connection available at " + host
                 + ":5025\nVXI-11/SICL-LAN SCPI connection available at inst0\nGPIB SCPI connection available at GPIB address 19\n"
                 + "USB SCPI connection available\nSCPI I/O Servers running, ready to parse...\n", program.Output.ToString().Replace("\r", ""));
+            InstrumentApplication.GuiSessionId.Publish(StatusSeverity.Error, ScpiStatusNumber.HardwareMissing);
+            WaitFor(() => program.StatusBarText == "-241, Hardware missing");
             TcpClient client = Connect(program["CDF_SOCKET_PORT"]);
             Assert.Contains("No error", Query(client, "SYST:ERR?"));
             program.Dispose();

@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using Agilent.Cdf.Api.Lxi;
+using Agilent.Cdf.Api.UI.Gui;
 
 namespace Agilent.Cdf.Api.ApplicationFramework
 {
@@ -11,6 +12,7 @@ namespace Agilent.Cdf.Api.ApplicationFramework
 	public static class InstrumentApplication
 	{
 		private static ApplicationScpiEngine s_applicationScpiEngine;
+		private static GuiStatusSystemComponent s_guiStatusSystemComponent;
 
 		/// <summary>
 		/// The firmware level, which *IDN? reports: the version of this assembly.
@@ -29,8 +31,18 @@ namespace Agilent.Cdf.Api.ApplicationFramework
 		}
 
 		/// <summary>
+		/// The session of the main window, whose status shows in its status bar; null while no
+		/// window is shown.
+		/// </summary>
+		public static GuiSessionId GuiSessionId
+		{
+			get { return s_guiStatusSystemComponent == null ? null : s_guiStatusSystemComponent.GuiSessionId; }
+		}
+
+		/// <summary>
 		/// Starts the instrument with its main window and its SCPI builders, and returns when the
-		/// window has closed and everything is stopped.
+		/// window has closed and everything is stopped. The window gets the status bar of the GUI's
+		/// session, which its code finds in <see cref="GuiSessionId"/> once it loads.
 		/// </summary>
 		public static void Run(Form mainWindow, params ApplicationScpiBuilder[] builders)
 		{
@@ -43,12 +55,19 @@ namespace Agilent.Cdf.Api.ApplicationFramework
 				}
 				s_applicationScpiEngine.StartAllScpiServers();
 				LxiRequiredSupport.StartLxiServer();
+				s_guiStatusSystemComponent = new GuiStatusSystemComponent();
 				try
 				{
+					s_guiStatusSystemComponent.StatusBar = new StatusBar();
+					s_guiStatusSystemComponent.ParentControl = mainWindow;
+					s_guiStatusSystemComponent.InitializeStatusSystem("GUI", true);
+					mainWindow.Controls.Add(s_guiStatusSystemComponent.StatusBar);
 					Application.Run(mainWindow);
 				}
 				finally
 				{
+					s_guiStatusSystemComponent.Dispose();
+					s_guiStatusSystemComponent = null;
 					LxiRequiredSupport.StopLxiServer();
 				}
 			}
