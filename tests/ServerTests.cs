@@ -10,6 +10,9 @@ using System.Threading;
 using System.Windows.Forms;
 using Agilent.Cdf.Api;
 using Agilent.Cdf.Api.ApplicationFramework;
+using Agilent.Cdf.Api.UI;
+using Agilent.Cdf.Api.UI.Gui;
+using Agilent.Cdf.Api.UI.Scpi;
 using Xunit;
 
 namespace Agilent.Cdf.Api.Tests
@@ -28,12 +31,13 @@ namespace Agilent.Cdf.Api.Tests
             /// <summary>What the program printed.</summary>
             public readonly StringWriter Output = new StringWriter();
             readonly TextWriter m_console = Console.Out;
-            readonly Form m_window = new Form();
+            readonly Form m_window;
             readonly Thread m_thread;
             Exception m_error;
 
-            public RunningProgram(Action<Dictionary<string, int>> beforeStart = null)
+            public RunningProgram(Action<Dictionary<string, int>> beforeStart = null, Form window = null, params ApplicationScpiBuilder[] builders)
             {
+                m_window = window ?? new Form();
                 foreach (string setting in PortSettings)
                 {
                     Ports[setting] = FreePort();
@@ -48,7 +52,7 @@ namespace Agilent.Cdf.Api.Tests
                 m_window.Shown += delegate { shown.Set(); };
                 m_thread = new Thread(delegate ()
                 {
-                    try { InstrumentApplication.Run(m_window); }
+                    try { InstrumentApplication.Run(m_window, builders); }
                     catch (Exception e) { m_error = e; shown.Set(); }
                 });
                 m_thread.SetApartmentState(ApartmentState.STA);
@@ -255,6 +259,38 @@ namespace Agilent.Cdf.Api.Tests
             finally
             {
                 taken.Stop();
+            }
+        }
+
+        /// <summary>An instrument with one command, :SOURce:FREQuency, over the element its window shows.</summary>
+        class FrequencyBuilder : ApplicationScpiBuilder
+        {
+            public readonly FrequencyDataElement Frequency = new FrequencyDataElement(1e6, new FixedAccuracy(0), 1e3, 1e9);
+
+            public override void AddApplicationScpiToEngine()
+            {
+                ApplicationScpiEngine.ScpiTree.AddNodeToRoot("SOURce").AddChild(new ScpiNode("FREQuency", new ScpiNumericParameter(Frequency)));
+            }
+        }
+
+        [Fact]
+        public void AValueSetOverTheSocketUpdatesTheBoundControl()
+        {
+            FrequencyBuilder instrument = new FrequencyBuilder();
+            Form window = new Form();
+            TextBox box = new TextBox();
+            window.Controls.Add(box);
+            window.Load += delegate
+            {
+                new NumericTextBoxBridge(new NumericParameter(instrument.Frequency, InstrumentApplication.GuiSessionId), box, null, null);
+            };
+            using (RunningProgram program = new RunningProgram(null, window, instrument))
+            using (TcpClient client = Connect(program["CDF_SOCKET_PORT"]))
+            {
+                Func<string> text = () => (string)window.Invoke(new Func<string>(() => box.Text));
+                Assert.Equal("1000000", text());
+                Send(client, "SOUR:FREQ 2.5 MAHZ\n");
+                WaitFor(() => text() == "2500000");
             }
         }
 
