@@ -41,16 +41,8 @@ namespace Agilent.Cdf.Api.Lxi
         {
             #pragma warning disable 618
             // Ignore: Identify is obsolete
-            lock (s_lock)
-            {
-                if (s_currentLanStatus == LanStatus.Identify)
-                {
-                    return;
-                }
-                s_currentLanStatus = LanStatus.Identify;
-            }
+            Broadcast(LanStatus.Identify);
             #pragma warning restore 618
-            Notify();
         }
 
         /// <summary>
@@ -58,24 +50,17 @@ namespace Agilent.Cdf.Api.Lxi
         /// </summary>
         public static void BroadcastStopIdentify()
         {
-            #pragma warning disable 618
-            // Ignore: Identify is obsolete
-            lock (s_lock)
-            {
-                if (s_currentLanStatus != LanStatus.Identify)
-                {
-                    return;
-                }
-                s_currentLanStatus = LanStatus.Normal;
-            }
-            #pragma warning restore 618
-            Notify();
+            Broadcast(LanStatus.Normal);
         }
 
-        private static void Notify()
+        private static void Broadcast(LanStatus status)
         {
             LanStatusDetect handlers;
-            lock (s_lock) { handlers = s_lanStatusNotifications; }
+            lock (s_lock)
+            {
+                s_currentLanStatus = status;
+                handlers = s_lanStatusNotifications;
+            }
             if (handlers != null)
             {
                 handlers();
