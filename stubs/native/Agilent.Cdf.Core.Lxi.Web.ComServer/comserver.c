@@ -1,7 +1,7 @@
 /* Stand-in for the LXI web COM server (Agilent.Cdf.Core.Lxi.Web.ComServer.dll), a host program that
- * is not rebuilt: RegisterCOMObjects holds the page-data objects handed to it and runs the calling
- * thread's message loop (coredll's GetMessage, from the coredll stand-in beside this library) until
- * PostThreadMessage posts the quit message to that thread. It serves no web pages.
+ * is not rebuilt: RegisterCOMObjects takes the page-data objects (it serves no web pages, so it uses
+ * none of them) and runs the calling thread's message loop (coredll's GetMessage, from the coredll
+ * stand-in beside this library) until PostThreadMessage posts the quit message to that thread.
  * CurrentThreadId gives the id PostThreadMessage addresses: the Linux thread id. */
 #include <stdint.h>
 #include <sys/syscall.h>
@@ -19,9 +19,6 @@ typedef struct cdf_msg {
 
 typedef int32_t (*get_message_fn)(cdf_msg *, void *, uint32_t, uint32_t);
 
-/* The objects of the registered server: ILxiRequired, ILxiPrecisionTime, ILxiEventLog, ILxiOffsetLog. */
-static void *s_objects[4];
-
 int32_t CurrentThreadId(void)
 {
     return (int32_t)syscall(SYS_gettid);
@@ -33,19 +30,18 @@ int32_t RegisterCOMObjects(void *lxi_required, void *lxi_precision_time, void *l
     get_message_fn get_message;
     void *coredll;
     cdf_msg msg;
+    (void)lxi_required;
+    (void)lxi_precision_time;
+    (void)lxi_event_log;
+    (void)lxi_offset_log;
 
     cdf_library_dir(dir, sizeof dir);
     snprintf(path, sizeof path, "%s/libcoredll.so", dir);
     coredll = dlopen(path, RTLD_NOW);
     if (coredll == NULL || (get_message = (get_message_fn)dlsym(coredll, "GetMessage")) == NULL)
         return 1;
-    s_objects[0] = lxi_required;
-    s_objects[1] = lxi_precision_time;
-    s_objects[2] = lxi_event_log;
-    s_objects[3] = lxi_offset_log;
     while (get_message(&msg, NULL, 0, 0) > 0)
         ;
-    memset(s_objects, 0, sizeof s_objects);
     dlclose(coredll);
     return 0;
 }
