@@ -6,7 +6,6 @@
 #include <stdint.h>
 #include <stdlib.h>
 #include <sys/syscall.h>
-#include <time.h>
 #include <unistd.h>
 
 #define WM_QUIT 0x0012u
@@ -39,7 +38,6 @@ int32_t PostThreadMessage(int32_t thread, uint32_t message, uintptr_t wParam, in
     q->msg.message = message;
     q->msg.wParam = wParam;
     q->msg.lParam = lParam;
-    q->msg.time = (uint32_t)(clock() / (CLOCKS_PER_SEC / 1000));
     pthread_mutex_lock(&s_queue_lock);
     if (s_last != NULL)
         s_last->next = q;
