@@ -7,7 +7,6 @@ namespace Agilent.Cdf.Api.Physics
     /// runs it. An instrument names its own requests with <see cref="RequestName(string)"/>;
     /// names with the same text are equal.
     /// </summary>
-    [Serializable]
     public struct RequestName
     {
         /// <summary>
@@ -24,12 +23,6 @@ namespace Agilent.Cdf.Api.Physics
         public RequestName(string name)
         {
             m_name = name;
-        }
-
-        /// <inheritdoc />
-        public override string ToString()
-        {
-            return m_name;
         }
 
         /// <inheritdoc />

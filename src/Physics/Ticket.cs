@@ -6,7 +6,6 @@ namespace Agilent.Cdf.Api.Physics
     /// Identifies one request on the physics server: the RequestId the server issues (0 until the
     /// request is submitted) and the SubmissionId the client gives each submission.
     /// </summary>
-    [Serializable]
     public struct Ticket
     {
         private int m_requestId;
