@@ -24,15 +24,8 @@ namespace Agilent.Cdf.Api.UI.Gui {
         }
 
         /// <summary>
-        /// The mappings in the order added, each an object[] of application set (string), virtual
-        /// modifier (int), virtual keycode (byte) and scan code (byte).
-        /// </summary>
-        public ICollection Mappings {
-            get { return ArrayList.ReadOnly(m_mappings); }
-        }
-
-        /// <summary>
-        /// Adds the keystroke the key stands for in the programs of an application set.
+        /// Adds the keystroke the key stands for in the programs of an application set, kept as an
+        /// object[] of application set, virtual modifier, virtual keycode and scan code.
         /// </summary>
         public void AddMapping(int virtualModifier, byte virtualKeycode, byte scanCode, string applicationSet) {
             m_mappings.Add(new object[] { applicationSet, virtualModifier, virtualKeycode, scanCode });
