@@ -221,8 +221,8 @@ namespace Agilent.Cdf.Api.UI.Gui
 		public ArrayList GetHubSpecs()
 		{
 			int i;
-			// One HubSpec instance is created before the loop and filled on every pass, so each
-			// list entry refers to that same object holding the last node's values.
+			// One HubSpec variable is filled on every pass; it is a value type, so each list entry
+			// is a copy holding its own node's values.
 			HubSpec spec = new HubSpec();
 			string tagName;
 			ArrayList specs = new ArrayList();
@@ -986,7 +986,7 @@ namespace Agilent.Cdf.Api.UI.Gui
 			// perform as well as add our schema and then add a validation event handler so that we can listen for these problems.
 			XmlReaderSettings settings = new XmlReaderSettings();
 			settings.Schemas = schemas;
-			// Schema validates against the supplied schema set; Auto validates nothing on an XmlReaderSettings.
+			// Schema validates against the supplied schema set.
 			settings.ValidationType = ValidationType.Schema;
 			settings.ValidationEventHandler +=new ValidationEventHandler(ValidationEventHandle);
 
