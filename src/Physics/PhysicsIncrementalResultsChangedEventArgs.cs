@@ -1,4 +1,4 @@
-using System.ComponentModel;
+using Agilent.Cdf.Api.ApplicationFramework;
 
 namespace Agilent.Cdf.Api.Physics
 {
@@ -6,9 +6,8 @@ namespace Agilent.Cdf.Api.Physics
     /// Progress of a running request on the physics server, with the results so far and the
     /// ticket of the request.
     /// </summary>
-    public class PhysicsIncrementalResultsChangedEventArgs : ProgressChangedEventArgs
+    public class PhysicsIncrementalResultsChangedEventArgs : IncrementalResultsChangedEventArgs
     {
-        private object m_incrementalResults;
         private Ticket m_userState;
 
         /// <summary>
@@ -18,18 +17,9 @@ namespace Agilent.Cdf.Api.Physics
         /// <param name="incrementalResults">The results so far.</param>
         /// <param name="userState">The ticket of the request.</param>
         public PhysicsIncrementalResultsChangedEventArgs(int progressPercentage, object incrementalResults, Ticket userState)
-            : base(progressPercentage, null)
+            : base(progressPercentage, incrementalResults, null)
         {
-            m_incrementalResults = incrementalResults;
             m_userState = userState;
-        }
-
-        /// <summary>
-        /// Gets the results so far.
-        /// </summary>
-        public object IncrementalResults
-        {
-            get { return m_incrementalResults; }
         }
 
         /// <summary>
