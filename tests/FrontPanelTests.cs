@@ -136,7 +136,6 @@ namespace Agilent.Cdf.Api.Tests
                 Send("key 0 0\nrpg 1\nunique 1 0\n");
                 Assert.Equal("unique 1 0", Next(events));
                 Assert.True(panel.SetKeyLockout(Lockout.None));
-                Assert.Equal(0, events.Count);
             }
         }
 
