@@ -29,14 +29,7 @@ namespace Agilent.Cdf.Api.UI.UIAdapters
 				m_setOk = false;
 				return;
 			}
-			if (transaction.HaveValue(m_dataElement))
-			{
-				transaction.SetValue(m_dataElement, m_value);
-			}
-			else
-			{
-				transaction.AddValue(m_dataElement, m_value);
-			}
+			transaction.SetValue(m_dataElement, m_value);
 			m_setOk = true;
 		}
 	}
