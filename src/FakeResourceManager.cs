@@ -17,12 +17,6 @@ namespace Agilent.Cdf.Api
 			get { return s_resourceManager; }
 		}
 
-		/// <summary>Returns the name itself.</summary>
-		public override string GetString(string name)
-		{
-			return name;
-		}
-
 		/// <summary>Returns the name itself, in every culture.</summary>
 		public override string GetString(string name, CultureInfo culture)
 		{
