@@ -8,10 +8,12 @@ namespace Agilent.Cdf.Api.UI.UIAdapters
     /// </summary>
     public class ActionAbortedException : Exception
     {
+        /// <summary>Creates the exception.</summary>
         public ActionAbortedException()
         {
         }
 
+        /// <summary>Creates the exception with a message.</summary>
         public ActionAbortedException(string message)
             : base(message)
         {

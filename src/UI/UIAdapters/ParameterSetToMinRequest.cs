@@ -1,5 +1,8 @@
 namespace Agilent.Cdf.Api.UI.UIAdapters
 {
+	/// <summary>
+	/// A request to set a numeric element to its minimum, as <see cref="ParameterSetToMaxRequest"/> sets it to its maximum.
+	/// </summary>
 	public class ParameterSetToMinRequest : ParameterSetRequest
 	{
 		private DoubleDataElement m_dataElement;
