@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Text;
@@ -13,21 +12,6 @@ namespace Agilent.Cdf.Api.Tests
 {
     public class DataElementTests
     {
-        class RecordingStatusSystem : StatusSystem
-        {
-            public readonly List<StatusQueueItem> Items = new List<StatusQueueItem>();
-            internal override void InternalAddSessionId(SessionId sessionId) { }
-            internal override void InternalRemoveSessionId(SessionId sessionId) { }
-            internal override void Enqueue(StatusQueueItem item, SessionId sessionId) { Items.Add(item); }
-        }
-
-        class TestSession : SessionId.Concrete
-        {
-            public readonly RecordingStatusSystem Status;
-            public TestSession(SessionType type) : this(type, new RecordingStatusSystem()) { }
-            TestSession(SessionType type, RecordingStatusSystem status) : base("test", type, status) { Status = status; }
-        }
-
         class DecoratedSession : SessionId.Decorator
         {
             public DecoratedSession(SessionId decorated) : base(decorated) { }

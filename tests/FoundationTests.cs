@@ -11,22 +11,25 @@ using Xunit;
 
 namespace Agilent.Cdf.Api.Tests
 {
+    /// <summary>A status system that keeps what reaches it.</summary>
+    class RecordingStatusSystem : StatusSystem
+    {
+        public readonly List<StatusQueueItem> Items = new List<StatusQueueItem>();
+        internal override void InternalAddSessionId(SessionId sessionId) { }
+        internal override void InternalRemoveSessionId(SessionId sessionId) { }
+        internal override void Enqueue(StatusQueueItem item, SessionId sessionId) { lock (Items) { Items.Add(item); } }
+    }
+
+    /// <summary>A session that publishes to a recording status system of its own.</summary>
+    class TestSession : SessionId.Concrete
+    {
+        public readonly RecordingStatusSystem Status;
+        public TestSession(SessionType type) : this(type, new RecordingStatusSystem()) { }
+        TestSession(SessionType type, RecordingStatusSystem status) : base("test", type, status) { Status = status; }
+    }
+
     public class FoundationTests
     {
-        /// <summary>A status system that keeps what reaches it.</summary>
-        class RecordingStatusSystem : StatusSystem
-        {
-            public readonly List<StatusQueueItem> Items = new List<StatusQueueItem>();
-            internal override void InternalAddSessionId(SessionId sessionId) { }
-            internal override void InternalRemoveSessionId(SessionId sessionId) { }
-            internal override void Enqueue(StatusQueueItem item, SessionId sessionId) { Items.Add(item); }
-        }
-
-        class TestSession : SessionId.Concrete
-        {
-            public TestSession(StatusSystem statusSystem) : base("test", SessionType.Internal, statusSystem) { }
-        }
-
         enum TestMessage { TooHot }
 
         class TestMessages : ResourceManager
@@ -40,8 +43,8 @@ namespace Agilent.Cdf.Api.Tests
         [Fact]
         public void PublishedStatusReachesTheSessionsStatusSystem()
         {
-            RecordingStatusSystem statusSystem = new RecordingStatusSystem();
-            SessionId session = new TestSession(statusSystem);
+            TestSession session = new TestSession(SessionType.Internal);
+            RecordingStatusSystem statusSystem = session.Status;
 
             session.Publish(StatusSeverity.Error, ScpiStatusNumber.UndefinedHeader);
             session.Publish(StatusSeverity.Information, ScpiStatusNumber.OperationComplete);
@@ -57,7 +60,7 @@ namespace Agilent.Cdf.Api.Tests
         [Fact]
         public void PublishRefusesAGlobalStatusForOneSession()
         {
-            SessionId session = new TestSession(new RecordingStatusSystem());
+            SessionId session = new TestSession(SessionType.Internal);
             Assert.Throws<ArgumentOutOfRangeException>(() => session.Publish(StatusSeverity.Information, ScpiStatusNumber.PowerOn));
         }
 
