@@ -55,11 +55,7 @@ namespace ExampleInstrument
             title.ParameterChanged += refresh;
             output.ParameterChanged += refresh;
 
-            m_locked.CheckedChanged += delegate
-            {
-                Instrument.Locked.Disabled = m_locked.Checked;
-                m_grid.Refresh();
-            };
+            m_locked.CheckedChanged += delegate { Instrument.Locked.Disabled = m_locked.Checked; };
             m_wavelength.Click += delegate
             {
                 ValueResponseRequest value = frequency.CreateValueResponseRequest();
