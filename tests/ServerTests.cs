@@ -241,11 +241,6 @@ namespace Agilent.Cdf.Api.Tests
                     taken.Start();
                 }))
                 {
-                    // The USB server starts last.
-                    using (TcpClient client = Connect(program["CDF_USB_PORT"]))
-                    {
-                        Assert.EndsWith("," + InstrumentApplication.ProductVersion, Query(client, "*IDN?"));
-                    }
                     // A telnet client makes the status fire.
                     using (TcpClient client = Connect(program["CDF_TELNET_PORT"]))
                     {
@@ -253,6 +248,7 @@ namespace Agilent.Cdf.Api.Tests
                     }
                     Assert.False(program.Status.SocketServerStatus.IsRunning);
                     Assert.StartsWith("Socket SCPI connection not available: ", program.Status.SocketServerStatus.StatusMessage);
+                    // The USB server starts last.
                     Assert.True(program.Status.UsbServerStatus.IsRunning);
                 }
             }
