@@ -28,7 +28,7 @@
 
 /* Input markers and the output-only "newline sent with END" marker. */
 enum { END = 256, NEWLINE_END = 257, END_OF_FILE = 262, SENT_END = 263 };
-/* The connection types the driver reports (StatusCodes.ConnectionType). */
+/* The kinds of handle. */
 enum { KIND_VXI11 = 1, KIND_SOCKET = 2, KIND_TELNET = 3, KIND_GPIB = 4, KIND_USB = 6 };
 /* Notify kinds, in the order of s_notify_names. */
 enum { N_DCAS, N_DEADLOCK, N_GET, N_INTERR, N_MAC, N_RLC, N_SRQC, N_UNTERM, N_ERROR, N_COUNT };
@@ -58,7 +58,7 @@ struct conn {
     pthread_mutex_t out_lock;          /* output buffer and socket writes */
     unsigned char *out;
     int out_len, out_cap;
-    int user_pointer, address, stb, sre, rsv, echo_mode, dma, rx_count, tx_count;
+    int user_pointer, address, stb, sre, rsv, rx_count, tx_count;
     void *notify[N_COUNT];
     int32_t notify_user[N_COUNT];
     /* telnet */
@@ -169,7 +169,6 @@ static struct conn *conn_new(int kind, int in_size, int out_size)
     c->out_cap = out_size > 256 ? out_size : 256;
     c->queue = malloc(sizeof(int32_t) * c->qcap);
     c->out = malloc(2 * c->out_cap + 2);
-    c->echo_mode = 1;
     c->refs = 1;
     for (i = 0; i < MAX_PEERS; i++)
         c->fds[i] = -1;
@@ -279,7 +278,7 @@ static void telnet_reply(struct conn *c, int fd, int verb, int option)
 
 static void telnet_echo(struct conn *c, int fd, const char *text, int length)
 {
-    if (!c->echo || c->echo_mode == 0)
+    if (!c->echo)
         return;
     pthread_mutex_lock(&c->out_lock);
     send_all(fd, (const unsigned char *)text, length);
@@ -355,7 +354,7 @@ static void *peer_thread(void *arg)
                         telnet_echo(c, fd, "\b \b", 3);
                     }
                 } else if (b != 0) {
-                    telnet_echo(c, fd, c->echo_mode == 2 ? "*" : (const char *)&b, 1);
+                    telnet_echo(c, fd, (const char *)&b, 1);
                     line[length++] = b;
                 }
             } else if (b == '\n') {
@@ -653,13 +652,7 @@ int32_t UsbOpen(int32_t in_size, int32_t out_size, int16_t usb_bcd, int16_t vid,
     uint8_t is_scpi, uint8_t sr1, uint8_t rl1, uint8_t dt1, int32_t *status)
 {
     /* The descriptors would go to the host on enumeration; over TCP there is none. */
-    int32_t h = device_open(KIND_USB, "CDF_USB_PORT", 5031, in_size, out_size, MAX_PEERS, status, 9);
-    struct conn *c = conn_get(h);
-    if (c != NULL) {
-        c->dma = dma_direction;
-        conn_put(c);
-    }
-    return h;
+    return device_open(KIND_USB, "CDF_USB_PORT", 5031, in_size, out_size, MAX_PEERS, status, 9);
 }
 
 int32_t LanOpen(const char *instrument_name, int32_t instrument_lu, const char *gpib_name,
@@ -815,15 +808,6 @@ void GpibPutWait(int32_t handle)
     conn_put(c);
 }
 
-static void clear_input(struct conn *c)
-{
-    pthread_mutex_lock(&c->lock);
-    c->qcount = 0;
-    c->data_in_line = 0;
-    pthread_cond_broadcast(&c->cond);
-    pthread_mutex_unlock(&c->lock);
-}
-
 /* op[0] is the ControlCodes value, op[1] its argument. */
 int32_t GpibControl(int32_t handle, const int32_t *op)
 {
@@ -831,18 +815,6 @@ int32_t GpibControl(int32_t handle, const int32_t *op)
     if (c == NULL)
         return 7;
     switch (op[0]) {
-    case 0: /* ClearInput */
-        clear_input(c);
-        break;
-    case 1: /* ClearOutput */
-    case 15: /* DeviceClear */
-    case 12: /* ResetDriver */
-        pthread_mutex_lock(&c->out_lock);
-        c->out_len = 0;
-        pthread_mutex_unlock(&c->out_lock);
-        if (op[0] != 1)
-            clear_input(c);
-        break;
     case 3: /* SetAddress */
         c->address = op[1];
         break;
@@ -861,15 +833,7 @@ int32_t GpibControl(int32_t handle, const int32_t *op)
     case 11: /* SetUserPointer */
         c->user_pointer = op[1];
         break;
-    case 14: /* TelnetEchoMode */
-        c->echo_mode = op[1];
-        break;
-    case 16: /* FlushOutput */
-        pthread_mutex_lock(&c->out_lock);
-        flush_locked(c);
-        pthread_mutex_unlock(&c->out_lock);
-        break;
-    default: /* ReturnToLocal, ReleaseError, ValidQueryParsed and the rest need nothing here */
+    default: /* ReturnToLocal, ReleaseError and ValidQueryParsed need nothing here */
         break;
     }
     conn_put(c);
@@ -900,14 +864,8 @@ int32_t GpibStatus(int32_t handle, const int32_t *code)
     if (c == NULL)
         return 0;
     switch (*code) {
-    case 0: /* InputBufferCount */
-        result = c->qcount;
-        break;
     case 3: /* GpibAddress */
         result = c->address;
-        break;
-    case 5: /* ConnectionType */
-        result = c->kind;
         break;
     case 6: /* GetUserPointer */
         result = c->user_pointer;
@@ -924,9 +882,6 @@ int32_t GpibStatus(int32_t handle, const int32_t *code)
     case 11: /* TelnetPrompt */
         result = low_string(c->slot, 2, c->prompt);
         break;
-    case 12: /* TelnetEchoMode */
-        result = c->echo_mode;
-        break;
     case 30: /* UsbConnect: a host is attached */
         pthread_mutex_lock(&c->lock);
         for (i = 0; i < c->npeers; i++)
@@ -942,10 +897,7 @@ int32_t GpibStatus(int32_t handle, const int32_t *code)
     case 33: /* UsbSpeedStatus: high speed */
         result = 1;
         break;
-    case 34: /* UsbDmaDirection */
-        result = c->dma;
-        break;
-    default: /* InputDwell, OutputDwell, AddressStatus, DriverStatus, UsbSuspendStatus... */
+    default: /* UsbSuspendStatus: not suspended */
         break;
     }
     conn_put(c);
