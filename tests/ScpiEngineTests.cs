@@ -91,6 +91,17 @@ namespace Agilent.Cdf.Api.Tests
         }
 
         [Fact]
+        public void ACommandOfADisabledGroupIsASettingsConflict()
+        {
+            ScpiNode level = m_tree.AddNodeToRoot(new ScpiNode("LEVel", new DecimalNumericParameter(new IntDataElement(0))));
+            DisableGroup locked = new DisableGroup("locked");
+            locked.Add(level.CommandDisabler);
+            locked.Disabled = true;
+            Assert.Equal("0\n", Ask("LEV 1;LEV?"));
+            Assert.Equal("-221,\"Settings conflict\"\n", Ask("SYST:ERR?"));
+        }
+
+        [Fact]
         public void SystemAndStatusSubsystemsAnswer()
         {
             Assert.Equal("1999.0\n", Ask("SYST:VERS?"));
