@@ -160,7 +160,7 @@ namespace Agilent.Cdf.Api.Tests
                 Assert.Equal("\"10.1.2.3\";\"255.255.0.0\";\"10.1.0.1\"\n", Ask(
                     "SYST:COMM:LAN:ADDR '10.1.2.3';SMAS '255.255.0.0';DGAT '10.1.0.1';ADDR?;SMAS?;DGAT?"));
                 Ask("SYST:COMM:LAN:ADDR '127.0.0.1'");
-                Assert.StartsWith("-232,", Ask("SYST:ERR?"));
+                Assert.Equal("-232,\"Invalid format;Invalid value: 127.0.0.1. Must be valid IP address.\"\n", Ask("SYST:ERR?"));
             }
             finally
             {

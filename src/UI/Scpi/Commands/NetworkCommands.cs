@@ -138,7 +138,7 @@ namespace Agilent.Cdf.Api.UI.Scpi.Commands
             if ( !IsValidIPAddress( ipAddress, false ) )
             {
                 throw new InstrumentException( ScpiStatusNumber.InvalidFormat,
-                                               ScpiCustomStrings.BadIpAddressFormat );
+                                               ScpiCustomStrings.BadIpAddressFormat, ipAddress );
             }
 
             LanAddress_Framework( ipAddress );
@@ -161,7 +161,7 @@ namespace Agilent.Cdf.Api.UI.Scpi.Commands
             if ( !IsValidIPAddress( ipGateway, false ) )
             {
                 throw new InstrumentException( ScpiStatusNumber.InvalidFormat,
-                                               ScpiCustomStrings.BadGatewayIpAddressFormat );
+                                               ScpiCustomStrings.BadGatewayIpAddressFormat, ipGateway );
             }
 
             LanDefaultGateway_Framework( ipGateway );
@@ -183,7 +183,7 @@ namespace Agilent.Cdf.Api.UI.Scpi.Commands
             if ( !IsValidIPAddress( mask, true ) )
             {
                 throw new InstrumentException( ScpiStatusNumber.InvalidFormat,
-                                               ScpiCustomStrings.BadSubnetFormat );
+                                               ScpiCustomStrings.BadSubnetFormat, mask );
             }
 
             LanSubnetMask_Framework( mask );
