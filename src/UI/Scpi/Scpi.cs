@@ -1,21 +1,4 @@
-using System;
-using System.ComponentModel;
-using System.Collections;
-using System.Text;
-using System.Xml.XPath;
-using System.IO;
-using System.Net;
-using System.Resources;
 using System.Globalization;
-using System.Runtime.CompilerServices;
-using System.Runtime.InteropServices;
-using System.Collections.Generic;
-using System.IO.Ports;
-using System.Windows.Forms;
-using Agilent.Cdf.Api.UI;
-using Agilent.Cdf.Api.UI.Scpi;
-using Agilent.Cdf.Api.UI.UIAdapters;
-using Agilent.Cdf.Api.UI.Gui;
 
 namespace Agilent.Cdf.Api.UI.Scpi
 {
