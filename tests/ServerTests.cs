@@ -290,25 +290,11 @@ namespace Agilent.Cdf.Api.Tests
             }
         }
 
-        /// <summary>A status system that keeps what reaches it.</summary>
-        class RecordingStatusSystem : StatusSystem
-        {
-            public readonly List<StatusQueueItem> Items = new List<StatusQueueItem>();
-            internal override void InternalAddSessionId(SessionId sessionId) { }
-            internal override void InternalRemoveSessionId(SessionId sessionId) { }
-            internal override void Enqueue(StatusQueueItem item, SessionId sessionId) { lock (Items) { Items.Add(item); } }
-        }
-
-        class TestSession : SessionId.Concrete
-        {
-            public TestSession(StatusSystem statusSystem) : base("worker", SessionType.Internal, statusSystem) { }
-        }
-
         [Fact]
         public void BackgroundWorkPublishesItsInstrumentExceptionToItsSession()
         {
-            RecordingStatusSystem statusSystem = new RecordingStatusSystem();
-            TestSession session = new TestSession(statusSystem);
+            TestSession session = new TestSession(SessionType.Internal);
+            RecordingStatusSystem statusSystem = session.Status;
             CdfBackgroundWorker<int, int> worker = new CdfBackgroundWorker<int, int>();
             worker.DoWork += delegate { throw new InstrumentException(ScpiStatusNumber.SettingsConflict); };
 
