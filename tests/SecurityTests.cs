@@ -86,6 +86,15 @@ namespace Agilent.Cdf.Api.Tests
             stream.Close();
         }
 
+        /// <summary>A copy of stored data whose last cipher block is zeroed, as a flash fault would leave it.</summary>
+        static byte[] Corrupted(byte[] stored)
+        {
+            byte[] corrupt = (byte[])stored.Clone();
+            for (int i = corrupt.Length - 16; i < corrupt.Length; i++)
+                corrupt[i] = 0;
+            return corrupt;
+        }
+
         static List<string> Names(ArrayList licences)
         {
             List<string> names = new List<string>();
@@ -131,9 +140,7 @@ namespace Agilent.Cdf.Api.Tests
             byte[] stored = FlashCopy(SecureStreamId.Crypto);
             Assert.Equal(stored, FlashCopy(SecureStreamId.CryptoMirror));
 
-            byte[] corrupt = (byte[])stored.Clone();
-            for (int i = corrupt.Length - 16; i < corrupt.Length; i++)
-                corrupt[i] = 0;
+            byte[] corrupt = Corrupted(stored);
             WriteFlashCopy(SecureStreamId.Crypto, corrupt);
 
             SecureStorage.Read();
@@ -145,6 +152,36 @@ namespace Agilent.Cdf.Api.Tests
             WriteFlashCopy(SecureStreamId.CryptoMirror, corrupt);
             SecureStorage.Read();
             Assert.Throws<MemberAccessException>(() => SecureStorage.Retrieve(typeof(StoredLicence)));
+        }
+
+        [Fact]
+        public void ReadRepairsACorruptBackupCopy()
+        {
+            SecureStorage.Add(new StoredLicence("Option 010", 5));
+            SecureStorage.Write();
+            byte[] stored = FlashCopy(SecureStreamId.Crypto);
+            WriteFlashCopy(SecureStreamId.CryptoMirror, Corrupted(stored));
+
+            SecureStorage.Read();
+
+            Assert.Equal(new[] { "Option 010/5/True" }, Names(SecureStorage.Retrieve(typeof(StoredLicence))));
+            Assert.Equal(stored, FlashCopy(SecureStreamId.Crypto));
+            Assert.Equal(stored, FlashCopy(SecureStreamId.CryptoMirror));
+        }
+
+        [Fact]
+        public void AWriteThatCannotFitLeavesWhatWasStored()
+        {
+            SecureStorage.Add(new StoredLicence("Cal", 2), SecureStreamId.InstrSpecific);
+            Assert.True(SecureStorage.Write(SecureStreamId.InstrSpecific) >= 0);
+
+            // A plain string is never dropped to make room, so this write is refused.
+            SecureStorage.Add((object)new string('x', 1000), SecureStreamId.InstrSpecific);
+            Assert.True(SecureStorage.Write(SecureStreamId.InstrSpecific) < 0);
+
+            SecureStorage.Read(SecureStreamId.InstrSpecific);
+            Assert.Equal(new[] { "Cal/2/True" }, Names(SecureStorage.Retrieve(typeof(StoredLicence), SecureStreamId.InstrSpecific)));
+            Assert.Equal(FlashCopy(SecureStreamId.InstrSpecific), FlashCopy(SecureStreamId.InstrSpecificMirror));
         }
 
         [Fact]

@@ -1002,9 +1002,9 @@ namespace Agilent.Cdf.Api.Security
                                 break;
                             }
 
-                            // else does not fit, reset the stream and the dictionary will traverse
+                            // else does not fit: TryCompressionFit has dropped what was buffered,
+                            // the stored copies stay as they are, and the dictionary will traverse
                             // through all types of objects
-                            stream.Clear();
                             // Each pass removes exactly one object: the lowest Priority across all
                             // types. On a tie the first one found is removed. Then everything is
                             // serialized again.

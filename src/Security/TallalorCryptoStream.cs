@@ -468,8 +468,18 @@ namespace Agilent.Cdf.Api.Security
                                     {
                                         try
                                         {
-                                            // restore the backup
-                                            s_secureStreamBackup.WriteStreamContentsToBackup(copyForPossibleRecovery.ToArray(), m_streamID);
+                                            // restore the backup: the older copy, the one ReadStreamFromBackup read
+                                            ISecureStream backupCopy = GetApplicableSecureStream(m_streamID, true, false);
+                                            if (backupCopy == null)
+                                                throw new IOException("Could not find/load the backup Secure Storage stream of " + SecureStorage.StreamName(m_streamID) + ".");
+                                            try
+                                            {
+                                                RecoverFromBackup(m_streamID, backupCopy, copyForPossibleRecovery.ToArray());
+                                            }
+                                            finally
+                                            {
+                                                backupCopy.Close();
+                                            }
                                             DeliverSecureStreamContents(decodedStream);
                                             return;
                                         }
