@@ -187,7 +187,7 @@ namespace Agilent.Cdf.Api.Tests
   <keys>
     <rowColSpec><row>0</row><column>0</column><buttonLabel>Preset</buttonLabel><EmitBootKeyIfBooting>true</EmitBootKeyIfBooting>
       <qwertyKey><hidModifier>0</hidModifier><hidKeycode>58</hidKeycode></qwertyKey></rowColSpec>
-    <rowColSpec><row>0</row><column>1</column><buttonLabel>Freq</buttonLabel><EmitBootKeyIfBooting>false</EmitBootKeyIfBooting>
+    <rowColSpec><row>0</row><column>1</column>
       <rowColumnKey><isMapped>true</isMapped><mapSpec><VirtualModifier>0</VirtualModifier><VirtualKeycode>112</VirtualKeycode>
         <scanCode>59</scanCode><applicationSet>RowColumnKey Applications</applicationSet></mapSpec></rowColumnKey></rowColSpec>
     <rowColSpec><row>1</row><column>0</column><volumeKey><LSB>233</LSB><MSB>0</MSB></volumeKey></rowColSpec>
@@ -221,6 +221,8 @@ namespace Agilent.Cdf.Api.Tests
             AgilentFrontPanelKey[] keys = reader.GetKeys();
             Assert.True(keys[0].IsQwertyKey && keys[0].EmitBootKeyIfBooting && keys[1].IsRowColumnKey && keys[8].IsVolumeKey && keys[15].IsUniqueKey);
             Assert.Equal("Local", keys[15].ButtonLabel);
+            // A key that leaves out its label and boot flag has neither, whatever the key before it had.
+            Assert.Null(keys[1].ButtonLabel);
             byte[] map = reader.ConstructDesiredKeyMap(keys);
             Assert.Equal(243, map.Length);
             Assert.Equal("02-00-00-81-00-3A-02-00-01", BitConverter.ToString(map, 0, 9));

@@ -256,11 +256,6 @@ namespace Agilent.Cdf.Api.UI.Gui
 			int row = 0;
 			int column = 0;
 			int index = 0;
-			// These values carry over between rowColSpec nodes; a node that omits an element
-			// inherits the previous node's value.
-			bool emitBootKeyIfBooting = false;
-			string buttonLabel=null;
-			string buttonForm=null;
 
 			// The array is sized Rows times Columns, so a rowColSpec whose row or column falls
 			// outside that grid causes an IndexOutOfRangeException when assigned.
@@ -272,6 +267,11 @@ namespace Agilent.Cdf.Api.UI.Gui
 			for (i = 0; i < rowColSpecNodes.Count; i++)
 			{
 				XmlNode nodeRowCol = rowColSpecNodes[i];
+				// These values start again for each rowColSpec node; a node that omits an element
+				// gets no label, no form and no boot key.
+				bool emitBootKeyIfBooting = false;
+				string buttonLabel=null;
+				string buttonForm=null;
 				foreach (XmlNode childNode in nodeRowCol.ChildNodes)
 				{
 					string tagName = GetNodeName(childNode.Name);
@@ -409,7 +409,7 @@ namespace Agilent.Cdf.Api.UI.Gui
 				// NullReferenceException.
 				keys[index].ButtonLabel = buttonLabel;
 				// The label and form are set after the loop, so they may appear anywhere in the
-				// node; they also carry over to later nodes that omit them.
+				// node.
 				keys[index].ButtonForm = buttonForm;
 			}
 

@@ -168,6 +168,8 @@ int32_t SetOutputReport(uint64_t handle, const uint8_t *buffer, int32_t length)
     if (s == NULL || s->replies[1] < 0 || length < 63)
         return fail(ENODEV, __LINE__);
     payload_length = cmd[2] | (cmd[3] << 8);
+    if (payload_length > length - 5)    /* no more than the report carries */
+        payload_length = length - 5;
     address = payload[0] | (payload[1] << 8) | (payload[2] << 16) | (payload[3] << 24);
     reply[1] = COMMAND_RESPONSE;
     reply[2] = cmd[1];
