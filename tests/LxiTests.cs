@@ -264,8 +264,10 @@ namespace Agilent.Cdf.Api.Tests
         }
 
         [Fact]
-        public void MiddlewareTimeConvertsBothWaysAndDifferencesRead()
+        public void MiddlewareTimeAndTimeZonesConvertAndDifferencesRead()
         {
+            Assert.Equal(new TimeSpan(-5, -30, 0), LxiLanUtilities.TimeZoneToTimeSpan("-05:30:00"));
+
             DateTime time = LxiLanUtilities.MiddlewareTimeToDateTime("2005/11/02,19:53:21.351426");
             Assert.Equal(new DateTime(2005, 11, 2, 19, 53, 21, 351), time);
             Assert.Equal("2005/11/02,19:53:21.351000", LxiLanUtilities.DateTimeToMiddlewareTime(time));

@@ -201,6 +201,31 @@ namespace Agilent.Cdf.Api.Tests
         }
 
         [Fact]
+        public void LanPasswordIsKeptAcrossARestart()
+        {
+            string password = LxiRequiredSupport.Password;
+            string previousFlashDir = Environment.GetEnvironmentVariable("CDF_FLASH_DIR");
+            string flashDir = Path.Combine(Path.GetTempPath(), "cdf-flash-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("CDF_FLASH_DIR", flashDir);
+            try
+            {
+                Ask("SYST:COMM:LAN:CPAS 'Bench#77','Bench#77'");
+
+                // A restart begins with the default password; the LXI start reads the saved settings.
+                LxiRequiredSupport.Password = LxiRequiredSupport.DefaultLxiPassword;
+                LxiRequiredSupport.ReadLxiSettings();
+                Assert.Equal("Bench#77", LxiRequiredSupport.Password);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("CDF_FLASH_DIR", previousFlashDir);
+                Directory.Delete(flashDir, true);
+                LxiRequiredSupport.Password = password;
+                LxiRequired.PasswordCheck = false;
+            }
+        }
+
+        [Fact]
         public void AStartedConnectionIsServedOnItsOwnThreadUntilItsInputEnds()
         {
             int created = 0, closing = 0;

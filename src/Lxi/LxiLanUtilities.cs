@@ -450,9 +450,11 @@ namespace Agilent.Cdf.Api.Lxi
                 return new TimeSpan();
             }
 
-            //Hours and minutes do not have decimal values.  Seconds may.
-            TimeSpan returnValue = new TimeSpan(Convert.ToInt32(parts[0]), Convert.ToInt32(parts[1]),
-                            Convert.ToInt32(parts[2].Split(new char[] { '.' })[0]));
+            //Hours and minutes do not have decimal values.  Seconds may.  The sign of the hours
+            //applies to the minutes and seconds too.
+            int sign = parts[0].Trim().StartsWith("-") ? -1 : 1;
+            TimeSpan returnValue = new TimeSpan(Convert.ToInt32(parts[0]), sign * Convert.ToInt32(parts[1]),
+                            sign * Convert.ToInt32(parts[2].Split(new char[] { '.' })[0]));
 
             return returnValue;
         }

@@ -861,8 +861,17 @@ namespace Agilent.Cdf.Api.Lxi
             }
         }
 
+        /// <summary>
+        /// Writes what ReadLxiSettings reads: the password and description, with the network
+        /// settings beside them, to the scratch stream.
+        /// </summary>
         internal static void SaveLxiSettings()
         {
+            Agilent.Cdf.Api.SystemManagement.NetworkConfiguration networkConfig = new Agilent.Cdf.Api.SystemManagement.NetworkConfiguration();
+            networkConfig.Retrieve();
+            SecureStorage.Add(networkConfig, SecureStreamId.Scratch1Pad);
+            SecureStorage.Add(new LxiSerializedData(Password, Description), SecureStreamId.Scratch1Pad);
+            SecureStorage.Write(SecureStreamId.Scratch1Pad, true);
         }
 
         internal static void ReadLxiSettings()
