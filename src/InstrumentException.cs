@@ -161,7 +161,7 @@ namespace Agilent.Cdf.Api
         {
             get
             {
-                // This may differ from StatusNumber, which converts the enum value directly.
+                // The same value as StatusNumber.
                 return m_statusQueueItem.ErrorNumber;
             }
         }

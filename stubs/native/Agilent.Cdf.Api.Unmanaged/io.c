@@ -490,7 +490,7 @@ static void *accept_thread(void *arg)
     return NULL;
 }
 
-/* Listens on the port (a setting may replace it); the accept thread starts in server_start. */
+/* Listens on the port (a setting may replace it); tcp_server_open and device_open start the accept thread. */
 static struct server *server_open(int kind, const char *setting, int port, int loopback)
 {
     struct server *s;
@@ -965,20 +965,20 @@ uint8_t GpibSpollEnRead(int32_t handle)
     return sre;
 }
 
-/* The name picks the notify; it may come without a terminator, in 8-bit or 16-bit characters. */
+/* The name picks the notify; it may come without a terminator. */
 int16_t GpibRegisterFunction(int32_t handle, const void *name, void *fn, int32_t user)
 {
     const unsigned char *bytes = name;
     struct conn *c = conn_get(handle);
     char text[20];
-    int wide = bytes != NULL && bytes[0] != 0 && bytes[1] == 0, i;
+    int i;
     if (c == NULL || bytes == NULL) {
         if (c != NULL)
             conn_put(c);
         return -1;
     }
-    for (i = 0; i < (int)sizeof text - 1 && bytes[wide ? 2 * i : i] != 0; i++)
-        text[i] = (char)bytes[wide ? 2 * i : i];
+    for (i = 0; i < (int)sizeof text - 1 && bytes[i] != 0; i++)
+        text[i] = (char)bytes[i];
     text[i] = '\0';
     for (i = 0; i < N_COUNT && strcmp(text, s_notify_names[i]) != 0; i++)
         ;

@@ -61,8 +61,8 @@ namespace Agilent.Cdf.Api.UI.Scpi.Commands
                 }
                 LxiRequiredSupport.Password = password;
                 LxiRequired.PasswordCheck = true;
+                LxiRequiredSupport.SaveLxiSettings();
             }
-            LxiRequiredSupport.SaveLxiSettings();
         }
     }
 }
