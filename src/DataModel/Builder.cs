@@ -167,7 +167,7 @@ namespace Agilent.Cdf.Api.DataModel
             Stream mystream = null;
             try
             {
-                mystream = new FileStream(filename, FileMode.Open);
+                mystream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 mystream.Seek(fileOffset, SeekOrigin.Begin);
                 int readLength = 0;
                 int toRead = length;
