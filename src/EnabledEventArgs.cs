@@ -99,8 +99,8 @@ namespace Agilent.Cdf.Api
             set
             {
 
-                // Handlers set this to false to consume the event; the setter takes any value.
-                m_enabled = value;
+                // Handlers set this to false to consume the event; once false it stays false.
+                m_enabled = m_enabled && value;
             }
         }
     }
