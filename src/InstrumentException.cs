@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Resources;
 using System.Globalization;
 using System.Diagnostics.CodeAnalysis;
+using System.Runtime.Serialization;
 
 namespace Agilent.Cdf.Api
 {
@@ -80,6 +81,28 @@ namespace Agilent.Cdf.Api
 		internal InstrumentException(StatusQueueItem item)
 		{
 			m_statusQueueItem = item;
+        }
+
+        /// <summary>
+        /// Creates an instrument exception from serialized data.
+        /// </summary>
+        /// <param name="info">Serialized object data.</param>
+        /// <param name="context">Source or destination context.</param>
+        protected InstrumentException(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+            m_statusQueueItem = (StatusQueueItem)info.GetValue("StatusQueueItem", typeof(StatusQueueItem));
+        }
+
+        /// <summary>
+        /// Writes the exception data, including the status queue item, for serialization.
+        /// </summary>
+        /// <param name="info">Serialized object data.</param>
+        /// <param name="context">Source or destination context.</param>
+        public override void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            base.GetObjectData(info, context);
+            info.AddValue("StatusQueueItem", m_statusQueueItem, typeof(StatusQueueItem));
         }
 
         /// <summary>

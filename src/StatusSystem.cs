@@ -43,6 +43,7 @@ namespace Agilent.Cdf.Api {
 		/// to be looked up in a resource file, or from enum registered by RegisterMessageCatalog.
 		/// If it's from a resource file, it's export by a specific ResourceManager.
 		/// </summary>
+		[Serializable]
 		internal struct ResourceId {
             /// <summary>
             /// Set by LoadScpiStandardStrings, so the standard catalog is registered on first use

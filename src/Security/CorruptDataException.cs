@@ -1,5 +1,6 @@
 using System;
 using Microsoft.Win32;
+using System.Runtime.Serialization;
 
 namespace Agilent.Cdf.Api.Security
 {
@@ -34,6 +35,16 @@ namespace Agilent.Cdf.Api.Security
 		/// <param name="ex">A reference to the inner exception</param>
 		public CorruptDataException(string message, Exception ex)
 			: base(message, ex)
+		{
+		}
+
+		/// <summary>
+		/// Creates the exception from serialized data.
+		/// </summary>
+		/// <param name="info">Serialized object data.</param>
+		/// <param name="context">Source or destination context.</param>
+		protected CorruptDataException(SerializationInfo info, StreamingContext context)
+			: base(info, context)
 		{
 		}
     }

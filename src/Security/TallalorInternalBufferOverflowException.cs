@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.Serialization;
 
 namespace Agilent.Cdf.Api.Security
 {
@@ -9,6 +10,10 @@ namespace Agilent.Cdf.Api.Security
     public class TallalorInternalBufferOverflowException : Exception
     {
         public TallalorInternalBufferOverflowException(string msg) : base(msg)
+        {
+        }
+
+        protected TallalorInternalBufferOverflowException(SerializationInfo info, StreamingContext context) : base(info, context)
         {
         }
     }

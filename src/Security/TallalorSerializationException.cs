@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.Serialization;
 
 namespace Agilent.Cdf.Api.Security
 {
@@ -9,6 +10,10 @@ namespace Agilent.Cdf.Api.Security
     public class TallalorSerializationException : Exception
     {
         public TallalorSerializationException(string msg) : base(msg)
+        {
+        }
+
+        protected TallalorSerializationException(SerializationInfo info, StreamingContext context) : base(info, context)
         {
         }
     }

@@ -1,6 +1,7 @@
 using System;
 using System.Resources;
 using System.Diagnostics.CodeAnalysis;
+using System.Runtime.Serialization;
 
 namespace Agilent.Cdf.Api.UI
 {
@@ -56,6 +57,16 @@ namespace Agilent.Cdf.Api.UI
         internal ConstraintException(StatusQueueItem item)
 			:base(item)
 		{
+        }
+
+        /// <summary>
+        /// Creates a constraint exception from serialized data.
+        /// </summary>
+        /// <param name="info">Serialized object data.</param>
+        /// <param name="context">Source or destination context.</param>
+        protected ConstraintException(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
         }
         #endregion
 
