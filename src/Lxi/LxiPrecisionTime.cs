@@ -89,8 +89,7 @@ namespace Agilent.Cdf.Api.Lxi
             m_accuracyTranslator.Add("1MS", "1 millisecond");
             m_accuracyTranslator.Add("2.5MS", "2.5 milliseconds");
             m_accuracyTranslator.Add("10MS", "10 milliseconds");
-            // This key has a trailing space, so a lookup of "25MS" without it will not match.
-            m_accuracyTranslator.Add("25MS ", "25 milliseconds");
+            m_accuracyTranslator.Add("25MS", "25 milliseconds");
             m_accuracyTranslator.Add("100MS", "100 milliseconds");
             m_accuracyTranslator.Add("250MS", "250 milliseconds");
             m_accuracyTranslator.Add("1S", "1 second");
