@@ -213,6 +213,7 @@ namespace Agilent.Cdf.Api.Security
 			{
 				// The wording changes when an earlier failure already left a message in
 				// ErrMessage.
+				ss = null;
 				if (String.IsNullOrEmpty(ErrMessage))
 					ExceptionSwitcher("Couldn't load SecureStream: " + dllf.Message, EventLogEntryType.Error, 
 						EventId.UnexpectedException, applicationType);
