@@ -18,10 +18,13 @@ namespace Agilent.Cdf.Api {
 	/// directly use this class.
 	/// </summary>
 	public abstract class StatusSystem {
+		private readonly WeakReference m_selfRef;
+
 		internal StatusSystem() {
 			// Registered in a synchronized table so PublishEverywhere can reach every live
-			// instance; the instance is both key and value.
-			s_allInstances.Add(this, this);
+			// instance; a weak reference to the instance is both key and value.
+			m_selfRef = new WeakReference(this);
+			s_allInstances.Add(m_selfRef, m_selfRef);
 		}
 
 		static StatusSystem() {
@@ -30,9 +33,9 @@ namespace Agilent.Cdf.Api {
 		}
 
 		~StatusSystem() {
-			// Because the table holds a strong reference, this finalizer does not run while the
-			// instance is still in the table.
-			s_allInstances.Remove(this);
+			// The table holds only a weak reference, so this finalizer removes the entry once
+			// the instance is no longer used.
+			s_allInstances.Remove(m_selfRef);
 		}
 
 		#region Inner Types
@@ -261,9 +264,9 @@ namespace Agilent.Cdf.Api {
 
         /// <summary>
         /// Holds all the instances of this class (including all derived classes).
-        /// Each instance is stored as both the key and the value.
+        /// Each instance is stored through a weak reference that is both the key and the value.
         /// </summary>
-        private static Hashtable/*<StatusSystem,StatusSystem>*/ s_allInstances = Hashtable.Synchronized(new Hashtable());
+        private static Hashtable/*<WeakReference,WeakReference>*/ s_allInstances = Hashtable.Synchronized(new Hashtable());
 		/// <summary>
 		/// Keyed by enum type; Add throws if the same type is registered twice.
 		/// </summary>
@@ -315,7 +318,11 @@ namespace Agilent.Cdf.Api {
 			// Holding the table's lock keeps instances from being added or removed
 			// mid-enumeration; each DoPublish runs under this lock.
 			lock (s_allInstances.SyncRoot) {
-				foreach (StatusSystem statusSystem in s_allInstances.Keys) {
+				foreach (WeakReference reference in s_allInstances.Keys) {
+					StatusSystem statusSystem = reference.Target as StatusSystem;
+					if (statusSystem == null) {
+						continue;
+					}
 					// A null session makes each instance validate the item as global, so a
 					// session-specific status throws from the first instance reached.
 					statusSystem.DoPublish(info, null);
