@@ -28,7 +28,7 @@ namespace System.Reflection
         /// Backing fields for the properties below. Nothing in this class acts on them.
         /// </summary>
         private bool m_exclude;
-        private bool m_applyToMembers;
+        private bool m_applyToMembers = true;
         private string m_feature;
         private bool m_stripAfterObfuscation;
 
