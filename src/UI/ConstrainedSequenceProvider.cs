@@ -51,7 +51,7 @@ namespace Agilent.Cdf.Api.UI
         }
 
         /// <summary>
-        /// A base provider that knows how to quantize is used directly, with no constraint applied;
+        /// A base provider that knows how to quantize is used directly and its result is then constrained;
         /// otherwise the value goes through a zero-length step and is then constrained.
         /// </summary>
         public double AdjustValue(double currentValue)
@@ -59,7 +59,7 @@ namespace Agilent.Cdf.Api.UI
             INumericQuantizationProvider iAdjuster = m_sequenceProvider as INumericQuantizationProvider;
             if (iAdjuster != null)
             {
-                return iAdjuster.AdjustValue(currentValue);
+                return m_constraintsProvider.Constrain(iAdjuster.AdjustValue(currentValue), SessionId.DiscardSessionId);
             }
             return GetNextValue(currentValue, 0);
         }
