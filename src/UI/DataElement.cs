@@ -634,10 +634,10 @@ namespace Agilent.Cdf.Api.UI
 
 		internal static void UnlockAll ()
 		{
-			// The lock is released before the state is reset, so another thread can briefly see
-			// the previous state.
-			Monitor.Exit(s_privateSyncRoot);
+			// The state is reset before the lock is released, so the next holder's state is not
+			// overwritten.
 			m_state = State.Normal;
+			Monitor.Exit(s_privateSyncRoot);
 		}
 
 		internal static void StartSave ()
@@ -706,14 +706,20 @@ namespace Agilent.Cdf.Api.UI
 			}
 			// Recalled values are constrained only here, after all elements are written, so values
 			// that fix one another are checked together.
-			foreach (RecallEntry entry in m_recallElements)
+			try
 			{
-				entry.Element.CommitRecallValue(entry.PreviousValue, sessionId);
+				foreach (RecallEntry entry in m_recallElements)
+				{
+					entry.Element.CommitRecallValue(entry.PreviousValue, sessionId);
+				}
 			}
-			// The list is cleared before unlocking, so a second FinishRecall without StartRecall
-			// throws.
-			m_recallElements = null;
-			UnlockAll();
+			finally
+			{
+				// The list is cleared before unlocking, so a second FinishRecall without StartRecall
+				// throws.
+				m_recallElements = null;
+				UnlockAll();
+			}
 		}
 	}
 }
