@@ -356,8 +356,8 @@ namespace Agilent.Cdf.Api.UI.Gui
             }
             if (m_threadEvent != null)
             {
-                // After this the event is null, so a later OpenSession that starts the thread
-                // would hit a null event in StartThread.
+                // After this the event is null; StartThread creates a new one when a later
+                // OpenSession starts the thread.
                 m_threadEvent.Close();
                 m_threadEvent = null;
             }
@@ -477,6 +477,7 @@ namespace Agilent.Cdf.Api.UI.Gui
                                                                          m_dataIoRxBuf.Length);
                      if (nFromDataIo != 0)
                      {
+                         nGetInputReportErrors = 0;
                          if (!m_abortThread)
                          {
                              // The full 65-byte buffer is always passed on whatever the read
@@ -524,6 +525,11 @@ namespace Agilent.Cdf.Api.UI.Gui
         {
             // The event is reset before the thread starts, so that WaitOne returns only after this
             // new thread has signalled.
+            if (m_threadEvent == null)
+            {
+                m_threadEvent = new ManualResetEvent(false);
+            }
+            m_abortThread = false;
             m_threadEvent.Reset();
             m_threadObject = new Thread(new ThreadStart(ListenForDataIoRx));
             m_threadObject.Priority = ThreadPriority.Normal;
@@ -546,14 +552,14 @@ namespace Agilent.Cdf.Api.UI.Gui
             {
                 if (disposing)
                 {
+                    CloseSession();
                     if (m_threadEvent != null)
                     {
                         m_threadEvent.Close();
                     }
                 }
             }
-            // Dispose does not close the device or stop the thread; CloseSession must be called
-            // for that.
+            // When disposing, CloseSession is called to close the device and stop the thread.
             m_disposed = true;
         }
 
