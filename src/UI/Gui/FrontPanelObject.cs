@@ -92,6 +92,7 @@ namespace Agilent.Cdf.Api.UI.Gui {
         }
       } else {
         Log(1, "initObject(), GetFirmwareInformation() failed");
+        releaseAfterInitFailure();
         throw new System.IO.IOException("Can not open Agilent Front Panel DataIo interface - is front panel connected?");
       }
 
@@ -131,8 +132,14 @@ namespace Agilent.Cdf.Api.UI.Gui {
         m_xmlContentAddress = m_keyMapAddress - 13;
       } else {
         Log(1, "GetFirmwareInformation(), unexpected major version #");
+        releaseAfterInitFailure();
         throw new System.IO.IOException("Can not open Agilent Front Panel DataIo interface - is front panel connected?");
       }
+    }
+
+    private void releaseAfterInitFailure() {
+      m_DataIOInterface.DataIOInReportReceived -= new EventHandler<DataIOInReportEventArgs>(this.DataIOInReportReceived);
+      Dispose();
     }
 
     /// <summary>
