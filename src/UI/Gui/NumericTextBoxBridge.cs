@@ -47,8 +47,8 @@ namespace Agilent.Cdf.Api.UI.Gui
 		{
 			base.RemoveEventHandlers();
 			// Skips the unsubscribe when the constructor returned before the key handler was
-			// attached.
-			if (m_KeyDownHandler != null)
+			// attached, or when the base constructor left GuiControl null.
+			if (m_KeyDownHandler != null && this.GuiControl != null)
 				this.GuiControl.KeyDown -= m_KeyDownHandler;
 		}
 
