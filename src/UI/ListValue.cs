@@ -80,7 +80,7 @@ namespace Agilent.Cdf.Api.UI
             {
                 m_length = array.Length;
                 Type elementType = array.GetType().GetElementType();
-                int elementByteLength = Marshal.SizeOf(elementType);
+                int elementByteLength = (elementType == typeof(bool)) ? 1 : Marshal.SizeOf(elementType);
                 // For example, doubles take 8 bytes, giving 65536 / 8 = 8192 elements per segment.
                 // Only the last segment may be shorter.
                 m_segmentLength = BytesPerSegment / elementByteLength;
