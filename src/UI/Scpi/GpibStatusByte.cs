@@ -162,6 +162,14 @@ namespace Agilent.Cdf.Api.UI.Scpi
                         else
                         {
                             m_serviceRequestEnable = newValue;
+                            if ((m_serviceRequestEnable & m_gpibStatus) != 0)
+                            {
+                                m_gpibStatus |= (byte)(1 << 6);
+                            }
+                            else
+                            {
+                                m_gpibStatus &= 0xBF;
+                            }
                         }
                     }
                     finally
@@ -263,12 +271,16 @@ namespace Agilent.Cdf.Api.UI.Scpi
                     {
                         // (~ = 1's complement)
                         this.m_gpibStatus &= (byte)~(1 << location);
-                        // Clearing a bit never clears bit 6 here: the summary is only raised, so
-                        // once set it stays set until Clear runs.
+                        // Bit 6 follows the summary: it is cleared once no enabled condition
+                        // remains set.
                         bool ripple = ((this.m_serviceRequestEnable & m_gpibStatus) != 0);
                         if (ripple)
                         {
                             m_gpibStatus |= (byte)(1 << 6);
+                        }
+                        else
+                        {
+                            m_gpibStatus &= 0xBF;
                         }
 
 
