@@ -637,7 +637,7 @@ namespace Agilent.Cdf.Api.UI.Scpi
 					ReverseEndianness(m_buffer, read);
 					if (ParsingCallback == null)
 					{
-						this.CopyBytesToElements(m_buffer, read, ref array, total / ElementSize, true);
+						this.CopyBytesToElements(m_buffer, read, ref array, total / BlockElementSize, true);
 					}
 					else
 					{
@@ -756,7 +756,7 @@ namespace Agilent.Cdf.Api.UI.Scpi
 		///</remarks>
 		private void CopyBytesToElements<T>(byte[] buffer, int bytesRead, ref T[] parsedArray, int elementsSoFar, bool superSizeMe) 
 		{
-			int totalElements = elementsSoFar + (bytesRead / ElementSize);
+			int totalElements = elementsSoFar + (bytesRead / BlockElementSize);
 			if (totalElements > parsedArray.Length)
 			{
 				int size;
