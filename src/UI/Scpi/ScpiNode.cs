@@ -592,6 +592,12 @@ namespace Agilent.Cdf.Api.UI.Scpi
                 newNode.m_numericSuffix = m_numericSuffix;
                 newNode.m_commandIsQuery = m_commandIsQuery;
                 newNode.m_groupName = m_groupName;
+                newNode.m_numericSuffixCustomerVisible = m_numericSuffixCustomerVisible;
+                newNode.m_indexedCommands = m_indexedCommands;
+                newNode.m_indexedQueries = m_indexedQueries;
+                newNode.m_numericSuffixes = m_numericSuffixes;
+                newNode.m_indexedCommandDisablers = m_indexedCommandDisablers;
+                newNode.m_indexedQueryDisablers = m_indexedQueryDisablers;
 
                 return newNode;
             }
@@ -879,7 +885,8 @@ namespace Agilent.Cdf.Api.UI.Scpi
             // First, try to delete it as a child on the current node.
             if (DeleteChild(node) != null)
             {
-                this.m_scpiTree.OnTreeChanged();
+                if (this.m_scpiTree != null)
+                    this.m_scpiTree.OnTreeChanged();
                 return node;
             }
             // If that didn't work, then see if we can find it among the grandchildren.
