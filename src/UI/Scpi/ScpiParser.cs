@@ -704,6 +704,23 @@ namespace Agilent.Cdf.Api.UI.Scpi
             }
         }
 
+        /// <summary>
+        /// Asks the stream why it ended and raises the flags for a device clear, an interrupted or
+        /// an unterminated query; each path that reaches a terminator asks.
+        /// </summary>
+        private static ScpiStream.EosReasons QueryEosReason(ScpiStream stream, ref bool deviceClear,
+                                                            ref bool queryInterrupted, ref bool queryUnterminated)
+        {
+            ScpiStream.EosReasons reason = stream.WhyEos();
+            if ((reason & ScpiStream.EosReasons.DeviceClear) != 0)
+                deviceClear = true;
+            if ((reason & ScpiStream.EosReasons.QueryInterrupted) != 0)
+                queryInterrupted = true;
+            if ((reason & ScpiStream.EosReasons.QueryUnterminated) != 0)
+                queryUnterminated = true;
+            return reason;
+        }
+
         private void DeadlockedHandler(object sender, EventArgs e)
         {
             ScpiStream stream = sender as ScpiStream;
@@ -773,26 +790,7 @@ namespace Agilent.Cdf.Api.UI.Scpi
                     // flushes with errorReported set.
                     terminatorReached = FlushToNextMessageUnit(reader, false, ref endOfBlock);
                     if (terminatorReached)
-                    {
-                        //Prepare stream, ask for end of stream reason...
-                        eosReason = stream.WhyEos();
-
-                        if ((eosReason & ScpiStream.EosReasons.DeviceClear) != 0)
-                        {
-                            deviceClear = true;
-                        }
-
-                        if ((eosReason & ScpiStream.EosReasons.QueryInterrupted) != 0)
-                        {
-                            queryInterrupted = true;
-                        }
-                        
-                        if ((eosReason & ScpiStream.EosReasons.QueryUnterminated) != 0)
-                        {
-                            queryUnterminated = true;
-                        }
-                    
-                    }
+                        eosReason = QueryEosReason(stream, ref deviceClear, ref queryInterrupted, ref queryUnterminated);
                 }
                 catch(InstrumentException e)
                 {
@@ -819,11 +817,15 @@ namespace Agilent.Cdf.Api.UI.Scpi
                 {
                     stream.SessionId.Publish(ie);
                     terminatorReached = FlushToNextMessageUnit(reader, true, ref endOfBlock);
+                    if (terminatorReached)
+                        eosReason = QueryEosReason(stream, ref deviceClear, ref queryInterrupted, ref queryUnterminated);
                     ie = null;
                 }
                 else if (aae != null)
                 {
                     terminatorReached = FlushToNextMessageUnit(reader, true, ref endOfBlock);
+                    if (terminatorReached)
+                        eosReason = QueryEosReason(stream, ref deviceClear, ref queryInterrupted, ref queryUnterminated);
                     aae = null;
                 }
                 // Called once per unit, whether it succeeded or failed.
