@@ -330,8 +330,8 @@ namespace Agilent.Cdf.Api.UI.Scpi
         }
 
         /// <summary>
-        /// A null session applies the change to all sessions. With no sessions, only the prototype
-        /// changes, so later sessions start from its condition value.
+        /// A null session applies the change to all sessions. The prototype's condition changes too
+        /// (shared when global), so later sessions start from its condition value.
         /// </summary>
         internal override void SetConditionBit(byte location, SessionId sessionId, bool clearInProgress)
         {
@@ -345,7 +345,7 @@ namespace Agilent.Cdf.Api.UI.Scpi
                         SetConditionBit(location, sid, clearInProgress);
                     }
 
-                    if (SessionSpecificData.Count == 0)
+                    if (SessionSpecificData.Count == 0 || !m_isGlobal)
                     {
                         m_register.SetConditionBit(location, clearInProgress);
                     }
@@ -387,7 +387,7 @@ namespace Agilent.Cdf.Api.UI.Scpi
                         ClearConditionBit(location, sid, clearInProgress);
                     }
 
-                    if (SessionSpecificData.Count == 0)
+                    if (SessionSpecificData.Count == 0 || !m_isGlobal)
                     {
                         m_register.ClearConditionBit(location, clearInProgress);
                     }
@@ -688,12 +688,30 @@ namespace Agilent.Cdf.Api.UI.Scpi
 
                 public void AddStatusRegister(SimpleScpiStatusRegister statusRegister)
                 {
-                    m_statusRegisters.Add(statusRegister, statusRegister);
+                    lock (m_statusRegisters)
+                    {
+                        m_statusRegisters.Add(new WeakReference(statusRegister), null);
+                    }
                 }
 
                 public void RemoveStatusRegister(SimpleScpiStatusRegister statusRegister)
                 {
-                    m_statusRegisters.Remove(statusRegister);
+                    lock (m_statusRegisters)
+                    {
+                        ArrayList stale = new ArrayList();
+                        foreach (WeakReference entry in m_statusRegisters.Keys)
+                        {
+                            object target = entry.Target;
+                            if (target == null || target == statusRegister)
+                            {
+                                stale.Add(entry);
+                            }
+                        }
+                        foreach (WeakReference entry in stale)
+                        {
+                            m_statusRegisters.Remove(entry);
+                        }
+                    }
                 }
 
                 public short Value
@@ -718,11 +736,18 @@ namespace Agilent.Cdf.Api.UI.Scpi
                         // latched.
                         if (!clearInProgress)
                         {
-                            foreach (SimpleScpiStatusRegister reg in m_statusRegisters.Keys)
+                            lock (m_statusRegisters)
                             {
-                                // The loop never short-circuits, so every register sharing this
-                                // condition is updated.
-                                retVal = reg.UpdateEventRegister(newBits, true) || retVal;
+                                foreach (WeakReference entry in m_statusRegisters.Keys)
+                                {
+                                    SimpleScpiStatusRegister reg = entry.Target as SimpleScpiStatusRegister;
+                                    if (reg != null)
+                                    {
+                                        // The loop never short-circuits, so every register sharing this
+                                        // condition is updated.
+                                        retVal = reg.UpdateEventRegister(newBits, true) || retVal;
+                                    }
+                                }
                             }
                         }
                     }
@@ -742,9 +767,16 @@ namespace Agilent.Cdf.Api.UI.Scpi
                         m_val = newVal;
                         if (!clearInProgress)
                         {
-                            foreach (SimpleScpiStatusRegister reg in m_statusRegisters.Keys)
+                            lock (m_statusRegisters)
                             {
-                                retVal = reg.UpdateEventRegister(newBits, false) || retVal;
+                                foreach (WeakReference entry in m_statusRegisters.Keys)
+                                {
+                                    SimpleScpiStatusRegister reg = entry.Target as SimpleScpiStatusRegister;
+                                    if (reg != null)
+                                    {
+                                        retVal = reg.UpdateEventRegister(newBits, false) || retVal;
+                                    }
+                                }
                             }
                         }
                     }
