@@ -92,7 +92,9 @@ namespace Agilent.Cdf.Api.UI.UIAdapters
 					// written here. The remainder carries into the next byte.
 					if (currLength >= 8)
 					{
-						Buffer.SetByte(array, currIndex++, (byte)currByte);
+						if ((byte)currByte != 0)
+							Buffer.SetByte(array, currIndex, (byte)currByte);
+						currIndex++;
 						currByte >>= 8;
 						currLength -= 8;
 					}
