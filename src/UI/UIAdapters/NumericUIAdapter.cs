@@ -256,11 +256,6 @@ namespace Agilent.Cdf.Api.UI.UIAdapters
         {
             // Parsing uses only the format letter; a precision such as "E5" is only meaningful
             // when writing.
-            if (this.DefaultFormat.Length > 1)
-            {
-                string message = string.Format("ReadValue does not permit a precision on DefaultFormat: '{0}'", this.DefaultFormat);
-                throw new InvalidOperationException(message);
-            }
             DecimalString decimalString = new DecimalString(reader, (NumberStyles.Number | NumberStyles.Currency) | NumberStyles.AllowExponent | NumberStyles.AllowLeadingSign, this.FormatProvider, this.m_postDecimalDigitGrouping);
             Enum de;
             if (decimalString.Suffix.Length > 0)
@@ -773,7 +768,7 @@ namespace Agilent.Cdf.Api.UI.UIAdapters
                                 // Outside the prefix table, for example 1e30 on screen or 1e-21 in
                                 // commands, the value falls back to plain exponent notation with
                                 // the unit.
-                                if (index >= 0 && index < NumericUIAdapter.s_prefixes[(int)this.UI].Length)
+                                if (index >= 0 && index < NumericUIAdapter.s_prefixes[(int)this.UI].Length && NumericUIAdapter.s_prefixes[(int)this.UI][index] != null)
                                 {
                                     x2 = NumericUIAdapter.s_prefixes[(int)this.UI][index];
                                 }
@@ -888,9 +883,9 @@ namespace Agilent.Cdf.Api.UI.UIAdapters
             get { return null != this.RpgStepProvider; }
         }
 
-        public string MaxValue { get { return this.Format(null, this.DataElement.MaxValue, this.FormatProvider); } }
+        public string MaxValue { get { return this.ConvertAndFormat(null, this.DataElement.MaxValue, this.FormatProvider); } }
 
-        public string MinValue { get { return this.Format(null, this.DataElement.MinValue, this.FormatProvider); } }
+        public string MinValue { get { return this.ConvertAndFormat(null, this.DataElement.MinValue, this.FormatProvider); } }
 
         /// <summary>
         /// Assigns directly, with no Constrain or session, unlike Step.
