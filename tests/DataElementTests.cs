@@ -79,6 +79,8 @@ namespace Agilent.Cdf.Api.Tests
             Assert.Equal(5000.0, Read(scpi, "5E3"));
             Assert.Equal(2.5e6, Read(scpi, "2.5MAHZ"));
             Assert.ThrowsAny<InstrumentException>(() => Read(scpi, "5 dBm"));
+            // A precision in the format only shapes the output.
+            Assert.Equal(5000.0, Read(new NumericUIAdapter((QuantityDataElement)frequency, "E5", CultureInfo.InvariantCulture), "5 kHz"));
 
             DbmDataElement power = new DbmDataElement(0, new FixedAccuracy(2), -100, 30);
             Assert.Equal(-12.5, Read(new NumericUIAdapter((QuantityDataElement)power, "E", CultureInfo.InvariantCulture), "-12.5 dBm"));
@@ -120,6 +122,7 @@ namespace Agilent.Cdf.Api.Tests
             NondecimalValue value = (NondecimalValue)Read(hex, "#HFF");
             Assert.Equal((byte)0xFF, value[0]);
             Assert.Equal("FF", Write(hex, value));
+            Assert.Equal((byte)0xFF, ((NondecimalValue)Read(hex, "#H000FF"))[0]);
             bad = Assert.ThrowsAny<InstrumentException>(() => Read(hex, "#H1FF"));
             Assert.Equal(ScpiStatusNumber.TooManyDigits, bad.StatusQueueItem.StatusNumber);
         }

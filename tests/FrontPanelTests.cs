@@ -152,6 +152,23 @@ namespace Agilent.Cdf.Api.Tests
         }
 
         [Fact]
+        public void AClosedDataChannelOpensAgainAndDisposeClosesIt()
+        {
+            int[] productIds = { 0x210A, 0x220A };
+            DataIOInterface channel = new DataIOInterface();
+            BlockingCollection<byte[]> reports = new BlockingCollection<byte[]>();
+            channel.DataIOInReportReceived += (s, e) => reports.Add(e.GetInputReport());
+            Assert.True(channel.OpenSession(true, productIds));
+            channel.CloseSession();
+            Assert.True(channel.OpenSession(true, productIds));
+            Send("key 2 5\n");
+            byte[] report;
+            Assert.True(reports.TryTake(out report, 5000), "no input report");
+            channel.Dispose();
+            new FrontPanelObject().Dispose();
+        }
+
+        [Fact]
         public void OpenFailsWithTheCodesMessageWithoutAPanelAndWhileItIsOpen()
         {
             Environment.SetEnvironmentVariable("CDF_FRONTPANEL_ATTACHED", "0");

@@ -53,6 +53,9 @@ namespace Agilent.Cdf.Api.Tests
             Ask("FOO");
             // Error queue (4) and ESB (32), both enabled, so MSS (64) too.
             Assert.Equal("100\n", Ask("*STB?"));
+            // MSS follows the enable mask both ways.
+            Assert.Equal("36\n", Ask("*SRE 0;*STB?;*SRE 255"));
+            Assert.Equal("100\n", Ask("*STB?"));
             Assert.Equal("32\n", Ask("*ESR?"));
             Assert.Equal("0\n", Ask("*ESR?"));
             // *CLS empties the queue and the registers but keeps the enable masks.
