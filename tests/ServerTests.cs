@@ -306,22 +306,26 @@ namespace Agilent.Cdf.Api.Tests
         }
 
         [Fact]
-        public void BackgroundWorkReportsIncrementalResultsAndCanBeCancelled()
+        public void BackgroundWorkReportsIncrementalResultsOffTheWorkerThreadAndCanBeCancelled()
         {
             CdfBackgroundWorker<int, int> worker = new CdfBackgroundWorker<int, int>();
             List<object> results = new List<object>();
             ManualResetEvent completed = new ManualResetEvent(false);
             bool cancelled = false;
+            int workerThread = 0;
             worker.IncrementalResultsChangedEvent += delegate (object sender, IncrementalResultsChangedEventArgs e)
             {
-                results.Add(e.IncrementalResults);
+                // Results are posted to the thread that started the work, as the completion is.
+                results.Add(Thread.CurrentThread.ManagedThreadId == workerThread ? "worker thread" : e.IncrementalResults);
                 worker.CancelAsync();
             };
             worker.DoWork += delegate (object sender, DoWorkEventArgs e)
             {
-                for (int i = 0; !worker.CancellationPending; i++)
+                workerThread = Thread.CurrentThread.ManagedThreadId;
+                worker.ReportIncrementalResults(10, 1);
+                while (!worker.CancellationPending)
                 {
-                    worker.ReportIncrementalResults(i * 10, i);
+                    Thread.Sleep(5);
                 }
                 e.Cancel = true;
             };
@@ -335,7 +339,7 @@ namespace Agilent.Cdf.Api.Tests
 
             Assert.True(completed.WaitOne(10000));
             Assert.True(cancelled);
-            Assert.Equal(new object[] { 0 }, results);
+            Assert.Equal(new object[] { 1 }, results);
         }
     }
 }

@@ -155,15 +155,28 @@ namespace Agilent.Cdf.Api.ApplicationFramework
                 throw new InvalidOperationException("This WorkerStep does not report partial data updates");
             }
 
-            // The handlers run synchronously on the calling thread; nothing is marshalled to
-            // another thread.
-            OnIncrementalResultsChanged(
+            // ReportProgress posts the results to the thread that started the work, where
+            // OnProgressChanged hands them to the handlers.
+            ReportProgress(progressPercentage,
                 new IncrementalResultsChangedEventArgs(
                     progressPercentage, 
                     incrementalResults, 
                     userState
                     )
                 );
+        }
+
+        /// <summary>
+        /// Raises the incremental results posted by ReportIncrementalResults, and any other
+        /// progress as before.
+        /// </summary>
+        protected override void OnProgressChanged(System.ComponentModel.ProgressChangedEventArgs e)
+        {
+            IncrementalResultsChangedEventArgs results = e.UserState as IncrementalResultsChangedEventArgs;
+            if (results != null)
+                OnIncrementalResultsChanged(results);
+            else
+                base.OnProgressChanged(e);
         }
 
         /// <summary>
