@@ -163,6 +163,14 @@ namespace Agilent.Cdf.Api.Tests
             Assert.Equal(InstrumentStatus.Overload, published.StatusNumber);
             Assert.Equal(BitAction.Set, published.BitAction);
             Assert.Equal(1, gui.GuiErrorQueue.Count);
+
+            // A queue attached to another copies what is added to it, not what leaves it.
+            GuiErrorQueue copy = new GuiErrorQueue();
+            gui.GuiErrorQueue.QueueChanged += copy.Enqueue;
+            gui.GuiSessionId.Publish(StatusSeverity.Error, ScpiStatusNumber.HardwareMissing);
+            gui.GuiErrorQueue.Dequeue();
+            gui.GuiErrorQueue.Clear();
+            Assert.Equal(1, copy.Count);
         }
     }
 }

@@ -118,8 +118,7 @@ namespace Agilent.Cdf.Api.UI.Gui
 
         /// <summary>
         /// This signature matches EventHandler of QueueChangedEventArgs, so it can be attached to
-        /// another queue's QueueChanged to copy what it reports; it queues e.QueueItem whatever the
-        /// change type.
+        /// another queue's QueueChanged to copy what it reports; only added items are queued.
         /// </summary>
         internal void Enqueue(object sender, QueueChangedEventArgs e)
         {
@@ -127,7 +126,10 @@ namespace Agilent.Cdf.Api.UI.Gui
             {
                 throw new System.ArgumentNullException("e");
             }
-            Enqueue(e.QueueItem);
+            if (e.QueueChangedType == QueueChangedType.ItemAdded)
+            {
+                Enqueue(e.QueueItem);
+            }
         }
 
         /// <summary>
