@@ -115,11 +115,17 @@ namespace Agilent.Cdf.Api.Tests
         }
 
         [Fact]
-        public void StaticAddressingNeedsAddressSubnetAndGateway()
+        public void StaticAddressingNeedsAddressSubnetAndGatewayAndSettingsNotStoredFail()
         {
             NetworkConfiguration config = new NetworkConfiguration();
             config.Dhcp = false;
             config.IPAddress = "192.0.2.40";
+            Assert.Throws<InvalidOperationException>(() => config.Update());
+
+            // The device cannot store its settings file, so the change is not applied.
+            config.Subnet = "255.255.255.0";
+            config.Gateway = "192.0.2.1";
+            Environment.SetEnvironmentVariable("CDF_NETWORK_FILE", m_dir);
             Assert.Throws<InvalidOperationException>(() => config.Update());
         }
 

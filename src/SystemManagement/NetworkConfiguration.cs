@@ -439,13 +439,18 @@ namespace Agilent.Cdf.Api.SystemManagement
 					Dhcp ? "ENABLED" : "DISABLED");
 
 				// the kernel DLL does not update the gateway on the first try (it does on the 2nd!)
-				NativeMethods.PutNetworkSettings(IPAddress,
+				// A nonzero status of the second try or of the host-name change means the settings
+				// were not applied, so nothing is serialized.
+				if (NativeMethods.PutNetworkSettings(IPAddress,
 					Subnet, Gateway, DnsServer1, DnsServer2, WinsServer1, WinsServer2,
-					Dhcp ? "ENABLED" : "DISABLED");
-				// A null host name leaves the current name unchanged.
-				if (m_hostName != null)
+					Dhcp ? "ENABLED" : "DISABLED") != 0)
 				{
-					NativeMethods.ChangeHostName(m_hostName);
+					throw new InvalidOperationException("The network settings were not applied");
+				}
+				// A null host name leaves the current name unchanged.
+				if (m_hostName != null && NativeMethods.ChangeHostName(m_hostName) != 0)
+				{
+					throw new InvalidOperationException("The host name was not changed");
 				}
 				// This is called inside the mutex, so the stored copy reflects the settings just
 				// applied.
