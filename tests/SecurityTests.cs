@@ -290,6 +290,21 @@ namespace Agilent.Cdf.Api.Tests
                 Assert.Equal(new[] { "Cal/2/True" }, Names(SecureStorage.Retrieve(typeof(StoredLicence), SecureStreamId.InstrSpecific)));
                 Assert.Equal(7168, new FileInfo(cryptoFile).Length);
                 Assert.False(File.Exists(Path.Combine(m_flashDir, "securestorage.bin")));
+
+                SecureStorage.Add(new StoredLicence("Network", 1), SecureStreamId.Scratch1Pad);
+                Assert.True(SecureStorage.Write(SecureStreamId.Scratch1Pad, true) >= 0);
+                SecureStorage.Read(SecureStreamId.Scratch1Pad, true);
+                Assert.Equal(new[] { "Network/1/True" }, Names(SecureStorage.Retrieve(typeof(StoredLicence), SecureStreamId.Scratch1Pad)));
+
+                // The counter beside the data is read back, also after the closed stream is written again.
+                FieldFox.FieldFoxSecureStream stream = new FieldFox.FieldFoxSecureStream();
+                Assert.True(stream.Init(SecureStreamId.InstrSpecific));
+                stream.WriteMetaData(7);
+                Assert.Equal(7, stream.ReadMetaData());
+                stream.Close();
+                stream.Write(new byte[] { 1 }, 0, 1);
+                Assert.Equal(7, stream.ReadMetaData());
+                stream.Close();
             }
             finally
             {

@@ -535,11 +535,15 @@ namespace FieldFox
                         return Capacity - lastWriteableCryptoByteDelta - 4;
                     case SecureStreamId.InstrSpecific:
                     case SecureStreamId.InstrSpecificMirror:
-                        // 512 - 4 - 4 = 504 data bytes for InstrSpecific.
+                    case SecureStreamId.Scratch1Pad:
+                    case SecureStreamId.Scratch2Pad:
+                    case SecureStreamId.ScratchPad1Mirror:
+                    case SecureStreamId.ScratchPad2Mirror:
+                        // 512 - 4 - 4 = 504 data bytes for InstrSpecific, 4088 for the scratch pads.
                         return Capacity - 4 - CounterFieldSize;
                     default:
-                        // Stream IDs without a case, such as the scratch pads and CommonMirror,
-                        // get a zero-sized data region.
+                        // Stream IDs without a case, such as CommonMirror, get a zero-sized data
+                        // region.
                         return 0;
                 }
             }
@@ -564,9 +568,8 @@ namespace FieldFox
             }
             if (this.fStream == null)
             {
-                // FileMode.Create truncates any existing file when the stream had been closed,
-                // discarding previous content.
-                this.fStream = new FileStream(m_path[(int)m_streamID], System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite);
+                // Reopened as Read does, so the stored data, keys and metadata stay in the file.
+                this.fStream = new FileStream(m_path[(int)m_streamID], System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.ReadWrite);
                 if (m_streamID == SecureStreamId.Crypto)
                     InitFieldFoxStream();
             }
@@ -652,9 +655,9 @@ namespace FieldFox
             Seek(newPosition, SeekOrigin.Begin);
 
             byte[] metadata = new byte[metadataSize];
-            // Read caps at ReadLength() - Position; when the slot lies past the recorded data
-            // length, nothing is read and the zero-filled buffer yields 0.
-            Read(metadata, 0, metadata.Length);
+            // The slot lies past the recorded data length, where Read stops, so the file is read
+            // directly.
+            fStream.Read(metadata, 0, metadata.Length);
 
             // BitConverter uses the platform byte order, matching WriteMetaData's
             // BitConverter.GetBytes only on the same platform.
@@ -810,7 +813,9 @@ namespace FieldFox
             System.IO.FileMode mode = System.IO.FileMode.OpenOrCreate;
             do
             {
-                fStream = new FileStream(m_path[(int)m_streamID], mode, System.IO.FileAccess.ReadWrite);
+                // Shared, because choosing between the two copies opens a file that a stream of
+                // the same id may still hold.
+                fStream = new FileStream(m_path[(int)m_streamID], mode, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite);
 
                 // File access is changed only once per stream ID for the life of the process,
                 // since the flag is static.
@@ -868,6 +873,11 @@ namespace FieldFox
                     case SecureStreamId.InstrSpecific:
                     case SecureStreamId.InstrSpecificMirror:
                         return 512;
+                    case SecureStreamId.Scratch1Pad:
+                    case SecureStreamId.Scratch2Pad:
+                    case SecureStreamId.ScratchPad1Mirror:
+                    case SecureStreamId.ScratchPad2Mirror:
+                        return 4096;
                     default:
                         // Stream IDs without a case have Capacity 0, which puts the length field
                         // at offset -4.
