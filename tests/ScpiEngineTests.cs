@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Threading;
 using Agilent.Cdf.Api.Lxi;
 using Agilent.Cdf.Api.Security;
 using Agilent.Cdf.Api.UI;
@@ -251,6 +252,35 @@ namespace Agilent.Cdf.Api.Tests
             Assert.StartsWith("8\n-113,\"Undefined header;", Encoding.ASCII.GetString(output.ToArray()));
             Assert.Equal(1, created);
             Assert.Equal(1, closing);
+        }
+
+        delegate int LevelQuery();
+
+        [Fact]
+        public void TwoSessionsAskingSuffixesOfOneNodeAtOnceEachGetTheirOwnAnswer()
+        {
+            ManualResetEvent entered = new ManualResetEvent(false);
+            ManualResetEvent release = new ManualResetEvent(false);
+            IntDataElement first = new IntDataElement(0);
+            IntDataElement second = new IntDataElement(0);
+            ScpiQuery[] queries =
+            {
+                new ScpiQuery(null, new QueryUIAction(new LevelQuery(() => { entered.Set(); release.WaitOne(5000); return 1; }), first, null),
+                    new DecimalNumericParameter(first)),
+                new ScpiQuery(null, new QueryUIAction(new LevelQuery(() => 2), second, null), new DecimalNumericParameter(second)),
+            };
+            NumericSuffixDataElement channel = new NumericSuffixDataElement(2);
+            m_tree.AddNodeToRoot(new ScpiNode("CHANnel", null, queries, null, null, new[] { channel })).NumericSuffix = channel;
+            SessionId other = m_server.CreateConnection();
+            string answer = null;
+            Thread asking = new Thread(() => answer = Ask("CHAN1?"));
+            asking.Start();
+            Assert.True(entered.WaitOne(5000));
+            Assert.Equal("2\n", m_server.Parse(other, "CHAN2?"));
+            release.Set();
+            asking.Join();
+            Assert.Equal("1\n", answer);
+            m_server.CloseConnection(other);
         }
 
         [Fact]

@@ -467,10 +467,10 @@ namespace Agilent.Cdf.Api.UI.Scpi
 
         /// <summary>
         /// Only whitespace, end of message or ';' may follow the header. Anything else becomes an
-        /// InvalidSeparator error. It assumes the node has the command or query that is asked for,
+        /// InvalidSeparator error. It assumes the command or query that is asked for is given,
         /// since a null one would throw here.
         /// </summary>
-        internal void Parse(ScpiReader reader, UITransaction transaction, bool isQuery)
+        internal void Parse(ScpiReader reader, UITransaction transaction, bool isQuery, ScpiQuery query, ScpiCommand command)
         {
             int byteRead;
             byteRead = reader.PeekChar();
@@ -489,11 +489,11 @@ namespace Agilent.Cdf.Api.UI.Scpi
             reader.EatWhite();
             if (isQuery)
             {
-                this.Query.ParseParameters(reader, transaction);
+                query.ParseParameters(reader, transaction);
             }
             else
             {
-                this.Command.ParseParameters(reader, transaction);
+                command.ParseParameters(reader, transaction);
             }
         }
 
@@ -502,9 +502,9 @@ namespace Agilent.Cdf.Api.UI.Scpi
             transaction.Execute();
         }
         
-        internal void Format(ScpiWriter writer, UITransaction queryUITransaction)
+        internal void Format(ScpiWriter writer, UITransaction queryUITransaction, ScpiQuery query)
         {
-            Query.FormatResponses(writer, queryUITransaction);
+            query.FormatResponses(writer, queryUITransaction);
         }
 
         /// Is this the special case where a node has a command but is customer visible as a query and has no visible children?

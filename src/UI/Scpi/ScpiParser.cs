@@ -579,6 +579,10 @@ namespace Agilent.Cdf.Api.UI.Scpi
                 //Deal with suffixed versions of queries and commands...
                 UIAction action;
                 DataElement[] responseDataElements = null;
+                // The suffixed query or command is kept for this unit alone, since other sessions
+                // parse on the same node.
+                ScpiQuery scpiQuery = parseNode.Query;
+                ScpiCommand scpiCommand = parseNode.Command;
                 if (query || parseNode.CommandIsQuery)
                 {
 
@@ -589,10 +593,10 @@ namespace Agilent.Cdf.Api.UI.Scpi
                         int[] suffixIndexes = new int[parseNode.NumericSuffixes.Length];
                         for (int i = 0; i < parseNode.NumericSuffixes.Length; i++)
                             suffixIndexes[i] = (int) suffixes[parseNode.NumericSuffixes[i]] - 1;
-                        parseNode.Query = (ScpiQuery) parseNode.IndexedQueries.GetValue(suffixIndexes);
-                        action = parseNode.Query.Action;
+                        scpiQuery = (ScpiQuery) parseNode.IndexedQueries.GetValue(suffixIndexes);
+                        action = scpiQuery.Action;
                     }
-                    responseDataElements = parseNode.Query.ResponseDataElements;
+                    responseDataElements = scpiQuery.ResponseDataElements;
                 }
                 else
                 {
@@ -603,8 +607,8 @@ namespace Agilent.Cdf.Api.UI.Scpi
                         int[] suffixIndexes = new int[parseNode.NumericSuffixes.Length];
                         for (int i = 0; i < parseNode.NumericSuffixes.Length; i++)
                             suffixIndexes[i] = (int) suffixes[parseNode.NumericSuffixes[i]] - 1;
-                        parseNode.Command = (ScpiCommand) parseNode.IndexedCommands.GetValue(suffixIndexes);
-                        action = parseNode.Command.Action;
+                        scpiCommand = (ScpiCommand) parseNode.IndexedCommands.GetValue(suffixIndexes);
+                        action = scpiCommand.Action;
                     }
                 }
 
@@ -634,7 +638,7 @@ namespace Agilent.Cdf.Api.UI.Scpi
                     }
 
                     //Parse the command or query
-                    parseNode.Parse(reader, transaction, query);
+                    parseNode.Parse(reader, transaction, query, scpiQuery, scpiCommand);
 
                     //Detect the end of a message unit from here on, further
                     //data should have generated an error by now!
@@ -688,7 +692,7 @@ namespace Agilent.Cdf.Api.UI.Scpi
                             writer.Write(SemicolonString);
                         }
 
-                        parseNode.Format(writer, transaction);
+                        parseNode.Format(writer, transaction, scpiQuery);
 
                         wasQuery = true;
                         if (writer.FinalResponse)
