@@ -4,6 +4,7 @@ using System.Threading;
 using System.Diagnostics.CodeAnalysis;
 using System.Collections;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Collections.ObjectModel;
 
 namespace Agilent.Cdf.Api.Physics.Server
@@ -64,13 +65,14 @@ namespace Agilent.Cdf.Api.Physics.Server
 
         /// <summary>
         /// Handlers keyed by the ticket's RequestId, so a client only hears about its own request.
+        /// Clients change the tables while the event thread reads them, hence concurrent ones.
         /// </summary>
-        private Dictionary<int, EventHandler<PhysicsWorkerCompletedEventArgs>> m_completeEventTable
-                                            = new Dictionary<int, EventHandler<PhysicsWorkerCompletedEventArgs>>();
-        private Dictionary<int, EventHandler<PhysicsIncrementalResultsChangedEventArgs>> m_progressChangedEventTable
-                                            = new Dictionary<int, EventHandler<PhysicsIncrementalResultsChangedEventArgs>>();
-        private Dictionary<int, EventHandler<PhysicsWorkerCompletedEventArgs>> m_triggerStateChangedEventTable
-                                            = new Dictionary<int, EventHandler<PhysicsWorkerCompletedEventArgs>>();
+        private ConcurrentDictionary<int, EventHandler<PhysicsWorkerCompletedEventArgs>> m_completeEventTable
+                                            = new ConcurrentDictionary<int, EventHandler<PhysicsWorkerCompletedEventArgs>>();
+        private ConcurrentDictionary<int, EventHandler<PhysicsIncrementalResultsChangedEventArgs>> m_progressChangedEventTable
+                                            = new ConcurrentDictionary<int, EventHandler<PhysicsIncrementalResultsChangedEventArgs>>();
+        private ConcurrentDictionary<int, EventHandler<PhysicsWorkerCompletedEventArgs>> m_triggerStateChangedEventTable
+                                            = new ConcurrentDictionary<int, EventHandler<PhysicsWorkerCompletedEventArgs>>();
 
         /// <summary>
         /// Both background threads start as soon as the singleton is created, before any algorithm
@@ -136,7 +138,11 @@ namespace Agilent.Cdf.Api.Physics.Server
                     {
                         if (reqSet != null)
                         {
-                            executable = SetupActiveAlgorithm(reqSet.ActionRequest);
+                            // Reserve and Unreserve move algorithms between the lists under this lock.
+                            lock (m_algorithmListLock)
+                            {
+                                executable = SetupActiveAlgorithm(reqSet.ActionRequest);
+                            }
                         }
                     }
 
