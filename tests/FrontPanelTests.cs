@@ -244,6 +244,12 @@ namespace Agilent.Cdf.Api.Tests
             Assert.Equal(243, map.Length);
             Assert.Equal("02-00-00-81-00-3A-02-00-01", BitConverter.ToString(map, 0, 9));
             Assert.Equal("04-E9-00", BitConverter.ToString(map, 3 + 8 * 3, 3));
+            // With fewer columns, the grid's further columns have no key.
+            reader = Reader(Configuration.Replace("<Columns>8</Columns>", "<Columns>4</Columns>").Replace("<column>7</column>", "<column>3</column>"));
+            map = reader.ConstructDesiredKeyMap(reader.GetKeys());
+            Assert.Equal("00-00-04", BitConverter.ToString(map, 3 + 4 * 3, 3));
+            Assert.Equal("04-E9-00", BitConverter.ToString(map, 3 + 8 * 3, 3));
+            reader = Reader(Configuration);
             ArrayList hubs = reader.GetHubSpecs();
             Assert.Equal(1060, ((HubSpec)hubs[0]).idVendor);
             Assert.Equal(4, ((HubSpec)hubs[1]).portNumberAttachedToFrontPanelProcessor);

@@ -877,10 +877,10 @@ namespace Agilent.Cdf.Api.UI.Gui
 			{
 				for (keymapColumn = 0; keymapColumn < 8; keymapColumn++) 
 				{
-					// The fixed 10 by 8 grid is mapped onto the configured column count; with
-					// fewer columns than 8, column values wrap into the next row's keys.
+					// The fixed 10 by 8 grid is mapped onto the configured column count; columns
+					// past that count have no key.
 					index = (int) (keymapColumn + (keymapRow * this.NumberOfColumns));
-					if (index >= keys.Length)
+					if (keymapColumn >= this.NumberOfColumns || index >= keys.Length)
 					{
 						// Positions beyond the configured keys are emitted as type 0 with their
 						// row and column so every slot is always filled.
